@@ -4,14 +4,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using CommLibrary;
 using System.Diagnostics;
 using System.Windows.Threading;
 using System.Timers;
 using MahApps.Metro;
 using Multiple_NIC_Lib;
-using myIPAddressRange;
 
 namespace TorteDex
 {
@@ -121,11 +119,11 @@ namespace TorteDex
 		private void InitAllTabpages()
 		{
 			String iniAppSettingFilePath = System.AppDomain.CurrentDomain.BaseDirectory + "Setting.ini";
-			DRANOVEX3000.UtilTools.INITool Ini = new DRANOVEX3000.UtilTools.INITool(iniAppSettingFilePath);
+			CommLibrary.IOOperationINI Ini = new CommLibrary.IOOperationINI(iniAppSettingFilePath);
 
-			LConst.Name_APP = Ini.IniReadvalue(LConst.INI_sec, "Title").Trim();
-			LConst.Ver_AP = Ini.IniReadvalue(LConst.INI_sec, "Version").Trim();
-			LConst.Supp_Ver = Ini.IniReadvalue(LConst.INI_sec, "Support_Ver").Trim();
+			LConst.Name_APP = Ini.IniReadValue(LConst.INI_sec, "Title").Trim();
+			LConst.Ver_AP = Ini.IniReadValue(LConst.INI_sec, "Version").Trim();
+			LConst.Supp_Ver = Ini.IniReadValue(LConst.INI_sec, "Support_Ver").Trim();
 			// Empty values in the settings file fall back to these defaults.
 			if (LConst.Name_APP.Length < 1)
 			{
@@ -412,6 +410,8 @@ namespace TorteDex
 			}
 			this.readDSP = new ReadDSP();
 			this.readDSP.Info = (DeviceInfo)devInfoList[index];
+			Current_Dev = this.readDSP.Info;
+			TCP_Link_Start(Current_Dev);
 
 			this.rootGrid.IsEnabled = false;
 			this.readDSP.Show();
@@ -486,14 +486,28 @@ namespace TorteDex
 			if (progress.isHasProblemDevice())
 			{ MessageBox.Show("This device you select is invalid status ,please check, thank you."); return; }
 
-			if (progress.Info.Connect_Model == 1)
+			TCP_Link_Start(progress.Info);
+
+
+			this.rootGrid.IsEnabled = false;
+			progress.Closed += new EventHandler(windowClosed);
+			progress.ShowDialog();
+		}
+
+		/// <summary>
+		/// A device that the TCP search found (Connect_Model 1) gets the shared link to its port
+		/// 5000, which CMDSender sends through.
+		/// </summary>
+		private void TCP_Link_Start(DeviceInfo info)
+		{
+			if (info.Connect_Model == 1)
 			{
 				try
 				{
 					if (TCP_Comm_Client.TCPCC != null)
 						TCP_Comm_Client.TCPCC.TCP_Close_Without_Event();
 
-					TCP_Comm_Client.TCPCC = new TCP_Comm_Client(System.Net.IPAddress.Parse(progress.Info.Device_IP), 5000);
+					TCP_Comm_Client.TCPCC = new TCP_Comm_Client(System.Net.IPAddress.Parse(info.Device_IP), 5000);
 
 					// Replies over TCP feed the same DataReceive path as UDP. Connection errors
 					// are swallowed and the dialog still opens.
@@ -508,11 +522,6 @@ namespace TorteDex
 				{
 				}
 			}
-
-
-			this.rootGrid.IsEnabled = false;
-			progress.Closed += new EventHandler(windowClosed);
-			progress.ShowDialog();
 		}
 
 		void windowClosed(object sender, EventArgs e)
