@@ -1,0 +1,181 @@
+using CommLibrary;
+using DeviceStub;
+using Multiple_NIC_Lib;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using Xunit;
+
+namespace TorteDex.Tests
+{
+    public class DeviceFixture : IDisposable
+    {
+        public readonly Device Device = new Device();
+
+        public DeviceFixture()
+        {
+            Device.Start();
+        }
+
+        public void Dispose()
+        {
+            Device.Stop();
+        }
+    }
+
+    /// <summary>
+    /// The jobs, through the parts beneath the windows, against the device stand-in on this
+    /// machine's loopback card.
+    /// </summary>
+    public class JobTests : IClassFixture<DeviceFixture>
+    {
+        private static int Word(byte[] data, int at)
+        {
+            return data[at] * 256 + data[at + 1];
+        }
+
+        private static int Xor(IEnumerable<byte> data)
+        {
+            return data.Aggregate(0, (x, b) => x ^ b);
+        }
+
+        /// <summary>
+        /// What MainWindow.DataReceive, convertData and iread_newDevice take from a report.
+        /// </summary>
+        private static void AssertDeviceReport(byte[] report)
+        {
+            Assert.True(report.Length >= 30);
+            Assert.Equal(report.Length, Word(report, 3));
+            Assert.Equal((byte)'@', report.Last());
+            Assert.Equal(LConst.F_ScanDeviceID, Word(report, 9));
+            Assert.Equal(0x2B, Word(report, 5));
+            Assert.Equal(0x0300, Word(report, 7));
+            var info = new DeviceInfo { DeviceNameData = report.Skip(10).Take(16).ToArray() };
+            Assert.Equal("DIO24", info.getDeviceName().Trim());
+            Assert.Equal("V2.1", string.Concat("V", report[29].ToString("X2")[0].ToString(), ".", report[29].ToString("X2")[1].ToString()));
+        }
+
+        [Fact]
+        public void Scan_over_UDP_brings_the_device_report()
+        {
+            Multiple_NIC_Scaner.Share_Multiple_NIC_Scaner();
+            NetUdpClient.shareClient();
+            NetUdpClient.netUdpClient.ReceiveMulticast("127.0.0.1");
+            var received = new BlockingCollection<byte[]>();
+            NetUdpClient.netUdpClient.DataReceiveEvent += (ip, data, async, model) => received.Add(data);
+
+            CMDSender.sendCMD_scanDevicesID(NetUdpClient.netUdpClient);
+
+            Assert.True(received.TryTake(out byte[] report, 5000));
+            AssertDeviceReport(report);
+        }
+
+        [Fact]
+        public void TCP_search_step_brings_the_device_report()
+        {
+            var link = new TCP_Comm_Client(IPAddress.Loopback, 5000);
+            var received = new BlockingCollection<byte[]>();
+            link.Rec_Data_Handle += (ip, data, res, model) => { if (data.Length > 0) received.Add(data); };
+            link.TCP_BeginConnect();
+
+            link.Send(CMDSender.CMD_scanDevicesID());
+
+            Assert.True(received.TryTake(out byte[] report, 5000));
+            link.TCP_Close_Without_Event();
+            AssertDeviceReport(report);
+        }
+
+        /// <summary>
+        /// Cuts a frame as UpdateProgress.SendCutData does: 470-byte pieces, each in a 500-byte
+        /// GetCutData chunk.
+        /// </summary>
+        private static List<byte[]> Cut(byte[] frame, int cmd, int segment)
+        {
+            var chunks = new List<byte[]>();
+            for (int part = 0; part * 470 < frame.Length; part++)
+            {
+                byte[] piece = frame.Skip(part * 470).Take(470).ToArray();
+                chunks.Add(CMDSender.GetCutData(new CMDSender.CutInfo
+                {
+                    _DeviceProvision = new DeviceInfo(0x2B, 0x0300),
+                    TotalLength = frame.Length,
+                    PackageCount = LConst.gPKCount(frame.Length),
+                    CMD = cmd,
+                    pk1024_index = segment,
+                    PartIndex = part,
+                    curValidPackageLength = piece.Length,
+                    Data = piece,
+                }));
+            }
+            return chunks;
+        }
+
+        [Fact]
+        public void Firmware_segments_are_framed_and_cut_for_the_device()
+        {
+            byte[] data = Enumerable.Range(0, 1024).Select(i => (byte)(i * 7)).ToArray();
+            var mcu = new Command(LConst.Firmware_TransLen, CommConst.FW_oldframes) { APP_ID = 0x2B, Device_ID = 0x0300 };
+            var dsp = new Command(LConst.Firmware_TransLen, CommConst.FW_DSP_BIN_DATA) { APP_ID = 0x2B, Device_ID = 0x0300 };
+            byte[] mcuFrame = mcu.getPackage_withDataArray_HeaderMCU(data);
+            byte[] tcpFrame = mcu.getPackage_withDataArray_HeaderMCU_WithIndex(data, 9);
+            byte[] dspFrame = dsp.getPackage_withDataArray_Header_DSP(new CMDSender.CutInfo { pk1024_index = 7 }, data);
+
+            foreach (byte[] frame in new[] { mcuFrame, tcpFrame, dspFrame })
+            {
+                Assert.Equal(1041, frame.Length);
+                Assert.Equal(new byte[] { 0x01, 0x20, 0x03, 0x04, 0x11, 0x00, 0x2B, 0x03, 0x00 }, frame.Take(9));
+                Assert.Equal(0, Xor(frame));
+                Assert.Equal(data, frame.Skip(12).Take(1024));
+                Assert.Equal(new byte[] { 0x03, 0x00, LConst.UTRAL_MultiCommand, LConst.UTRAL_End }, frame.Skip(1037));
+            }
+            Assert.Equal(CommConst.FW_oldframes, Word(mcuFrame, 9));
+            Assert.Equal(CommConst.FW_DSP_BIN_DATA, Word(dspFrame, 9));
+            Assert.Equal(9, tcpFrame[11]);
+            Assert.Equal(7, dspFrame[11]);
+
+            List<byte[]> chunks = Cut(dspFrame, CommConst.FW_DSP_BIN_DATA, 7);
+            Assert.Equal(3, chunks.Count);
+            var joined = new List<byte>();
+            for (int part = 0; part < chunks.Count; part++)
+            {
+                byte[] chunk = chunks[part];
+                Assert.Equal(LConst.Max_UDPK, chunk.Length);
+                Assert.Equal(0, Xor(chunk));
+                Assert.Equal(LConst.Max_UDPK, Word(chunk, 3));
+                Assert.Equal(CommConst.FW_DSP_BIN_DATA, Word(chunk, 9));
+                Assert.Equal(1041, Word(chunk, 11));
+                Assert.Equal(3, chunk[15]);
+                Assert.Equal(part, chunk[16]);
+                Assert.Equal(7, Word(chunk, 17));
+                Assert.Equal(0x0300, Word(chunk, 496));
+                joined.AddRange(chunk.Skip(25).Take(Word(chunk, 13)));
+            }
+            Assert.Equal(dspFrame, joined);
+        }
+
+        [Fact]
+        public void Pictures_load_from_lib_padded_to_whole_segments()
+        {
+            string lib = AppDomain.CurrentDomain.BaseDirectory + "lib\\";
+            Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "lib");
+            byte[] first = Enumerable.Range(0, 1500).Select(i => (byte)i).ToArray();
+            File.WriteAllBytes(lib + LConst.m_PICAray[0], first);
+            File.WriteAllBytes(lib + LConst.m_PICAray[1], new byte[1024]);
+
+            string messages = XData.gi.loadAllPictures().ToString();
+
+            Assert.StartsWith("Loading picture 1 sucessfully!\nLoading picture 2 sucessfully!\nThe picture 3 does'nt exist.\n", messages);
+            Assert.Equal("Invalid picture index 11", XData.gi.loadPicture_fromFile(LConst.Max_RPM700PIC));
+            Assert.Equal(2, XData.gi.m_total1024_RPMPicSegNum[0]);
+            Assert.Equal(1, XData.gi.m_total1024_RPMPicSegNum[1]);
+            XData.gi.PicSelindex = 0;
+            Assert.Equal(2, XData.gi.pk1024TotalNum);
+            byte[] second = XData.gi.getArayDataOfR700RPM_Pic(0, 1);
+            Assert.Equal(first.Skip(1024), second.Take(476));
+            Assert.All(second.Skip(476), b => Assert.Equal(0xFF, b));
+        }
+    }
+}

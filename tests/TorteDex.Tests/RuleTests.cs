@@ -1,0 +1,68 @@
+using CommLibrary;
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+namespace TorteDex.Tests
+{
+    /// <summary>
+    /// The rules and error paths that the jobs rest on.
+    /// </summary>
+    public class RuleTests
+    {
+        [Fact]
+        public void Shipped_Setting_ini_gives_what_the_windows_read()
+        {
+            var ini = new IOOperationINI(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Setting.ini"));
+            Assert.True(ini.ExistINIFile());
+            // UpdateProgress.load_firmwareFile converts every checksum as hex and IsChecked as a number.
+            foreach (string key in LConst.KEY_CODISM)
+                Convert.ToByte(ini.IniReadValue(LConst.INI_CHECKED_Section, key), 16);
+            Convert.ToBoolean(Convert.ToInt32(ini.IniReadValue(LConst.INI_CHECKED_Section, LConst.INI_KEY_ISCHECKED)));
+            foreach (int i in new[] { 0, 1, 6, 9, 15, 16, 17 })
+                Assert.StartsWith("V", ini.IniReadValue(LConst.INI_Firmware_Section, LConst.KEY_MCUVerS[i]));
+            Assert.NotEmpty(ini.IniReadValue(LConst.INI_sec, "Title"));
+
+            Assert.Equal("", ini.IniReadValue(LConst.INI_sec, "NoSuchKey"));
+            var missing = new IOOperationINI(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NoSuch.ini"));
+            Assert.False(missing.ExistINIFile());
+            Assert.Equal("", missing.IniReadValue(LConst.INI_sec, "Title"));
+        }
+
+        [Fact]
+        public void Watcher_raises_a_bounded_number_of_times_until_stopped()
+        {
+            var armed = new CUDPWatcher(2, 1) { appID = 0x2B, devID = 0x0300 };
+            var stopped = new CUDPWatcher(2, 1);
+            var raised = new ConcurrentQueue<string>();
+            armed.onUDPWahterEventChange += (app, dev) => raised.Enqueue(armed.isError + " " + app + " " + dev);
+            stopped.onUDPWahterEventChange += (app, dev) => raised.Enqueue("stopped");
+
+            armed.runWahter();
+            stopped.runWahter();
+            stopped.stopWatcher();
+            Thread.Sleep(3500);
+
+            Assert.Equal(new[] { "True 43 768", "True 43 768" }, raised);
+        }
+
+        [Fact]
+        public void Packet_counts_and_firmware_slots_of_the_two_devices()
+        {
+            Assert.Equal(1, LConst.gPKCount(LConst.Max_UDPData));
+            Assert.Equal(2, LConst.gPKCount(LConst.Max_UDPData + 1));
+            Assert.Equal(3, LConst.gPKCount(LConst.Firmware_TransLen));
+            Assert.Equal(LConst.DS, LConst.getEX_MCU_FlagByAppID(0x2B));
+            Assert.Equal(LConst.DS, LConst.getEX_MCU_FlagByAppID(0x7C));
+        }
+
+        [Fact]
+        public void Device_name_keeps_only_printable_bytes()
+        {
+            var info = new DeviceInfo { DeviceNameData = new byte[] { 0x03, (byte)'D', (byte)'I', (byte)'O', (byte)'_', (byte)'1', (byte)'6', 0x00, 0xFF, (byte)'.' } };
+            Assert.Equal(" DIO_16  .", info.getDeviceName());
+        }
+    }
+}
