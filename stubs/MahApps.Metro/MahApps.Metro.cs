@@ -43,26 +43,14 @@ namespace MahApps.Metro
 {
     public class AppTheme
     {
-        public AppTheme(string name, ResourceDictionary resources)
-        {
-            Name = name;
-            Resources = resources;
-        }
-
-        public string Name { get; }
-        public ResourceDictionary Resources { get; }
+        public string Name { get; set; }
+        public ResourceDictionary Resources { get; set; }
     }
 
     public class Accent
     {
-        public Accent(string name, ResourceDictionary resources)
-        {
-            Name = name;
-            Resources = resources;
-        }
-
-        public string Name { get; }
-        public ResourceDictionary Resources { get; }
+        public string Name { get; set; }
+        public ResourceDictionary Resources { get; set; }
     }
 
     public static class ThemeManager
@@ -72,17 +60,17 @@ namespace MahApps.Metro
 
         private static readonly List<AppTheme> appThemes = new List<AppTheme>
         {
-            new AppTheme("BaseLight", BrushDictionary(WindowBackgroundKey, Colors.White)),
+            new AppTheme { Name = "BaseLight", Resources = BrushDictionary(WindowBackgroundKey, Colors.White) },
             // The dark theme also darkens the system brushes that the standard controls draw with.
-            new AppTheme("BaseDark", BrushDictionary(WindowBackgroundKey, Color.FromRgb(0x25, 0x25, 0x25),
+            new AppTheme { Name = "BaseDark", Resources = WithDarkButtons(BrushDictionary(WindowBackgroundKey, Color.FromRgb(0x25, 0x25, 0x25),
                 SystemColors.WindowBrushKey, Color.FromRgb(0x2D, 0x2D, 0x2D),
                 SystemColors.ControlBrushKey, Color.FromRgb(0x3C, 0x3C, 0x3C),
-                SystemColors.ControlTextBrushKey, Colors.White)),
+                SystemColors.ControlTextBrushKey, Colors.White)) },
         };
 
         private static readonly List<Accent> accents = new List<Accent>
         {
-            new Accent("Yellow", BrushDictionary(AccentKey, Color.FromRgb(0xFE, 0xDE, 0x06))),
+            new Accent { Name = "Yellow", Resources = BrushDictionary(AccentKey, Color.FromRgb(0xFE, 0xDE, 0x06)) },
         };
 
         public static IEnumerable<AppTheme> AppThemes => appThemes;
@@ -114,6 +102,17 @@ namespace MahApps.Metro
             var dictionary = new ResourceDictionary();
             for (int i = 0; i < keysAndColors.Length; i += 2)
                 dictionary[keysAndColors[i]] = new SolidColorBrush((Color)keysAndColors[i + 1]);
+            return dictionary;
+        }
+
+        /// <summary>
+        /// Buttons paint a light background of their own; the dark theme gives them its control brush.
+        /// </summary>
+        private static ResourceDictionary WithDarkButtons(ResourceDictionary dictionary)
+        {
+            var style = new Style(typeof(System.Windows.Controls.Button));
+            style.Setters.Add(new Setter(System.Windows.Controls.Control.BackgroundProperty, dictionary[SystemColors.ControlBrushKey]));
+            dictionary[typeof(System.Windows.Controls.Button)] = style;
             return dictionary;
         }
     }
