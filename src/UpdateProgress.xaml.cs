@@ -117,11 +117,13 @@ namespace TorteDex
 
         }
         /// <summary>
-        /// Only resets the attempt count; whether the timer is running is left as it is.
+        /// Resets the attempt count and starts the timer, so that a link that stays silent for
+        /// 5 s is reconnected.
         /// </summary>
         public void Start_Reconnect_Timer()
         {
             Reconnect_Count = 0;
+            Reconnect_Timer.Start();
         }
         /// <summary>
         /// On a watcher error, small index 0 is resent through sendCMD_MCU_FirmwareUpdate at

@@ -131,8 +131,8 @@ namespace TorteDex.Tests
                 Assert.Equal(data, frame.Skip(12).Take(1024));
                 Assert.Equal(new byte[] { 0x03, 0x00, LConst.UTRAL_MultiCommand, LConst.UTRAL_End }, frame.Skip(1037));
             }
-            Assert.Equal(CommConst.FW_oldframes, Word(mcuFrame, 9));
-            Assert.Equal(CommConst.FW_DSP_BIN_DATA, Word(dspFrame, 9));
+            Assert.Equal(LConst.CMD_MCU_DO_PROGRAM, Word(mcuFrame, 9));
+            Assert.Equal(LConst.CMD_DSP_DO_PROGRAM, Word(dspFrame, 9));
             Assert.Equal(9, tcpFrame[11]);
             Assert.Equal(7, dspFrame[11]);
 
@@ -145,7 +145,7 @@ namespace TorteDex.Tests
                 Assert.Equal(LConst.Max_UDPK, chunk.Length);
                 Assert.Equal(0, Xor(chunk));
                 Assert.Equal(LConst.Max_UDPK, Word(chunk, 3));
-                Assert.Equal(CommConst.FW_DSP_BIN_DATA, Word(chunk, 9));
+                Assert.Equal(LConst.CMD_DSP_DO_PROGRAM, Word(chunk, 9));
                 Assert.Equal(1041, Word(chunk, 11));
                 Assert.Equal(3, chunk[15]);
                 Assert.Equal(part, chunk[16]);
