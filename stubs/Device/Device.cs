@@ -55,9 +55,9 @@ namespace DeviceStub
                 string value = args[i + 1];
                 switch (args[i])
                 {
-                    case "--appid": device.AppId = Convert.ToInt32(value, value.StartsWith("0x") ? 16 : 10); break;
-                    case "--devid": device.DeviceId = Convert.ToInt32(value, value.StartsWith("0x") ? 16 : 10); break;
-                    case "--version": device.Version = Convert.ToInt32(value, value.StartsWith("0x") ? 16 : 10); break;
+                    case "--appid": device.AppId = Number(value); break;
+                    case "--devid": device.DeviceId = Number(value); break;
+                    case "--version": device.Version = Number(value); break;
                     case "--name": device.Name = value; break;
                     case "--ip": device.Address = IPAddress.Parse(value); break;
                     case "--out": device.OutDir = value; break;
@@ -68,6 +68,14 @@ namespace DeviceStub
             Console.WriteLine("Device AppID 0x{0:X2} DeviceID 0x{1:X4} {2} V{3:X2} on UDP {4} and TCP {5} at {6}",
                 device.AppId, device.DeviceId, device.Name, device.Version, UdpPort, TcpPort, device.Address);
             Thread.Sleep(Timeout.Infinite);
+        }
+
+        /// <summary>
+        /// A decimal number, or a hex one with 0x.
+        /// </summary>
+        private static int Number(string value)
+        {
+            return Convert.ToInt32(value, value.StartsWith("0x") ? 16 : 10);
         }
 
         public void Start()
