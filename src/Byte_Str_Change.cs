@@ -34,18 +34,15 @@ namespace TorteDex
             var Str = STR;
             if (string.IsNullOrEmpty(STR))
                 return new byte[Len];
-            // The cut counts characters, not bytes. The result is then the encoding of Len
-            // characters and can be longer than Len when characters take two bytes.
+            // The cut counts characters, not bytes. Text whose encoding is still longer than Len,
+            // as two-byte characters can make it, keeps only its first Len bytes.
             if (STR.Length > Len)
             {
                 Str = STR.Substring(0, Len);
-                Str_Byte = Encoding.GetEncoding("gb2312").GetBytes(Str);
             }
-            if (STR.Length <= Len)
+            if (Str.Length <= Len)
             {
-                // Throws when the encoded text is longer than Len, which two-byte characters can
-                // cause even if the character count fits.
-                Array.Copy(Encoding.GetEncoding("gb2312").GetBytes(Str), 0, Str_Byte, 0, Encoding.GetEncoding("gb2312").GetBytes(Str).Length);
+                Array.Copy(Encoding.GetEncoding("gb2312").GetBytes(Str), 0, Str_Byte, 0, Math.Min(Encoding.GetEncoding("gb2312").GetBytes(Str).Length, Len));
                 for (int i = Len - 1; i > -1; i--)
                 {
                     if (Str_Byte[i] == 0x20 || Str_Byte[i] == 0x00)

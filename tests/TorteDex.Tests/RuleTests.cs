@@ -1,7 +1,11 @@
 using CommLibrary;
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 
@@ -56,6 +60,15 @@ namespace TorteDex.Tests
             Assert.Equal(3, LConst.gPKCount(LConst.Firmware_TransLen));
             Assert.Equal(LConst.DS, LConst.getEX_MCU_FlagByAppID(0x2B));
             Assert.Equal(LConst.DS, LConst.getEX_MCU_FlagByAppID(0x7C));
+        }
+
+        [Fact]
+        public void Text_field_is_Len_bytes_with_trailing_spaces_zeroed()
+        {
+            Assert.Equal(new byte[] { 0x41, 0x42, 0x00, 0x00 }, Byte_Str_Change.StringToBytes("AB  CD", 4));
+            // Two-byte characters: three characters, six bytes.
+            Assert.Equal(new byte[] { 0xD6, 0xD0, 0xCE, 0xC4 }, Byte_Str_Change.StringToBytes("\u4E2D\u6587A", 4));
+            Assert.Equal(new byte[] { 0xD6, 0xD0, 0xCE, 0xC4 }, Byte_Str_Change.StringToBytes("\u4E2D\u6587\u4E2D\u6587\u4E2D", 4));
         }
 
         [Fact]
