@@ -207,8 +207,8 @@ namespace TorteDex
         /// </summary>
         public const int DRANOVEX_MCU = 0;
         public const int DRANOVEX_DSP = 1;
-        public const int RFM_MCU = 2;
-        public const int RPM_MCU = 3;
+        public const int RFM_MCU = 3;
+        public const int RPM_MCU = 2;
         public const int DRANOVEX3606EX_MCU = 4;
         public const int DS = 5;
         public const int AH = 6;

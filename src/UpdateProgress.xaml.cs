@@ -859,10 +859,10 @@ namespace TorteDex
                     if (load_firmwareFile(1)) addLog("Load AVS 900 DSP lib file successfully."); else addLog("Load AVS 900 DSP lib file failed.");
                     break;
                 case CommConst.AVS_64RPM_APPID:
-                    if (load_firmwareFile(3)) addLog("Load AVS 64 RPM MCU lib file successfully."); else addLog("Load AVS 64 RPM MCU lib file failed.");
+                    if (load_firmwareFile(2)) addLog("Load AVS 64 RPM MCU lib file successfully."); else addLog("Load AVS 64 RPM MCU lib file failed.");
                     break;
                 case CommConst.AVS_64RFM_APPID:
-                    if (load_firmwareFile(2)) addLog("Load AVS 64 RFM MCU lib file successfully."); else addLog("Load AVS 64 RFM MCU lib file failed.");
+                    if (load_firmwareFile(3)) addLog("Load AVS 64 RFM MCU lib file successfully."); else addLog("Load AVS 64 RFM MCU lib file failed.");
                     break;
                 case CommConst.AVS_906EX_APPID:
                     {

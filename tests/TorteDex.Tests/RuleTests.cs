@@ -53,13 +53,18 @@ namespace TorteDex.Tests
         }
 
         [Fact]
-        public void Packet_counts_and_firmware_slots_of_the_two_devices()
+        public void Packet_counts_and_the_firmware_slot_of_each_device()
         {
             Assert.Equal(1, LConst.gPKCount(LConst.Max_UDPData));
             Assert.Equal(2, LConst.gPKCount(LConst.Max_UDPData + 1));
             Assert.Equal(3, LConst.gPKCount(LConst.Firmware_TransLen));
             Assert.Equal(LConst.DS, LConst.getEX_MCU_FlagByAppID(0x2B));
             Assert.Equal(LConst.DS, LConst.getEX_MCU_FlagByAppID(0x7C));
+            // The flag indexes the file name and the settings keys of the same model.
+            int rfm = LConst.getEX_MCU_FlagByAppID(AppIDList.AP_DRANOVEX_64RFM);
+            int rpm = LConst.getEX_MCU_FlagByAppID(AppIDList.AP_DRANOVEX_64RPM);
+            Assert.Equal(new[] { LConst.RFM_MCU_Firmware_Name, "RFM_Ver", "RFM_Ecode" }, new[] { LConst.FIRMWARE_Files[rfm], LConst.KEY_MCUVerS[rfm], LConst.KEY_CODISM[rfm] });
+            Assert.Equal(new[] { LConst.RPM_MCU_Firmware_Name, "RPM_Ver", "RPM_Ecode" }, new[] { LConst.FIRMWARE_Files[rpm], LConst.KEY_MCUVerS[rpm], LConst.KEY_CODISM[rpm] });
         }
 
         [Fact]
