@@ -142,9 +142,9 @@ namespace TorteDex
         }
 
         /// <summary>
-        /// One buffer serves every TCP link.
+        /// One buffer per device IP, since the links' replies arrive on their own threads.
         /// </summary>
-        List<byte> Rec_Sort_D = new List<byte>();
+        Dictionary<string, List<byte>> Rec_Sort_Ds = new Dictionary<string, List<byte>>();
         /// <summary>
         /// Rebuilds frames from the byte stream. A frame starts with 01 20 03, and bytes 3–4 hold
         /// its total length, big-endian. For example, 00 0C gives 12, so the frame ends at its 12th
@@ -152,6 +152,12 @@ namespace TorteDex
         /// </summary>
         private void TCP_Fast_Handler(string IP, byte[] Rec_Data, System.IAsyncResult ss = null, int Connrct = 1)
         {
+            List<byte> Rec_Sort_D;
+            lock (Rec_Sort_Ds)
+            {
+                if (!Rec_Sort_Ds.TryGetValue(IP, out Rec_Sort_D))
+                    Rec_Sort_Ds[IP] = Rec_Sort_D = new List<byte>();
+            }
             foreach (var D in Rec_Data)
             {
                 Rec_Sort_D.Add(D);

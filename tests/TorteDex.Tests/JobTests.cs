@@ -7,7 +7,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using Xunit;
+
+// The search and the links wait on pool threads, so the test classes run one after the other.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace TorteDex.Tests
 {
@@ -86,6 +90,52 @@ namespace TorteDex.Tests
             Assert.True(received.TryTake(out byte[] report, 5000));
             link.TCP_Close_Without_Event();
             AssertDeviceReport(report);
+        }
+
+        [Fact]
+        public void Search_over_TCP_keeps_the_replies_of_two_devices_apart()
+        {
+            // Two devices on their own loopback addresses answer the info request at the same
+            // time, each reply in two halves.
+            var search = new Device_Search_Udp_Broadcast_TCP("127.0.0.1", 0, 9);
+            var probe = new TcpListener(IPAddress.Parse("127.0.0.2"), 0);
+            probe.Start();
+            search.TCP_Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            search.Get_Base_Info_BS = CMDSender.CMD_scanDevicesID();
+            var received = new BlockingCollection<string>();
+            search.Datas_Handler += (data, ip) => received.Add(ip + " " + BitConverter.ToString(data));
+            var replies = new Dictionary<string, byte[]>();
+            var listeners = new List<TcpListener>();
+            var both = new System.Threading.Barrier(2);
+            foreach (string ip in new[] { "127.0.0.2", "127.0.0.3" })
+            {
+                byte[] reply = { 0x01, 0x20, 0x03, 0x00, 0x10, 0x00, 0x2B, 0x03, ip[8] == '2' ? (byte)0x02 : (byte)0x03, 0x00, 0x03, 0x11, 0x22, 0x33, 0x44, 0x40 };
+                replies[ip] = reply;
+                var listener = new TcpListener(IPAddress.Parse(ip), search.TCP_Port);
+                listener.Start();
+                listeners.Add(listener);
+                System.Threading.Tasks.Task.Factory.StartNew(() =>
+                {
+                    Socket device = listener.AcceptSocket();
+                    device.Receive(new byte[64]);
+                    both.SignalAndWait(3000);
+                    device.Send(reply, 0, 8, SocketFlags.None);
+                    both.SignalAndWait(3000);
+                    System.Threading.Thread.Sleep(50);
+                    device.Send(reply, 8, 8, SocketFlags.None);
+                }, System.Threading.Tasks.TaskCreationOptions.LongRunning);
+                search.Device_Base_List.Add(new Device_Base_Class { IP = ip });
+            }
+
+            search.Start_Search(new byte[] { 0x00 });
+
+            var got = new List<string>();
+            while (got.Count < 2 && received.TryTake(out string frame, 8000))
+                got.Add(frame);
+            search.UDP_Broadcast.Close();
+            listeners.ForEach(listener => listener.Stop());
+            Assert.Equal(replies.Select(r => r.Key + " " + BitConverter.ToString(r.Value)).OrderBy(f => f), got.OrderBy(f => f));
         }
 
         /// <summary>
