@@ -30,9 +30,10 @@ namespace TorteDex
             try
             {
                 Udp_Client.Client.Shutdown(SocketShutdown.Both);
-                Udp_Client.Client.Close();
             }
             catch (System.Exception) { }
+            // Shutdown throws on an unconnected UDP socket, so the close does not depend on it.
+            Udp_Client.Client.Close();
         }
 
         public void Send_Data_To_All(byte[] SD)
@@ -54,9 +55,9 @@ namespace TorteDex
 
         private void ReceiveCallback(IAsyncResult async)
         {
+            UdpClient _udpClient = (UdpClient)async.AsyncState;
             try
             {
-                UdpClient _udpClient = (UdpClient)async.AsyncState;
                 // This value is only a starting point. EndReceive replaces it with the sender's
                 // endpoint.
                 var tempEndAdr = (IPEndPoint)_udpClient.Client.LocalEndPoint;
@@ -66,15 +67,19 @@ namespace TorteDex
                 // passed on.
                 if (Local_IP.ToString() != tempEndAdr.Address.ToString() && Rec_D_Handler != null)
                     Rec_D_Handler(tempEndAdr.Address.ToString(), ReceiveBytes);
-                // Re-arms the receive for the next datagram. After any exception, including one
-                // from a closed socket, receiving stops for good.
-                IAsyncResult asyncResult = _udpClient.BeginReceive(
-                    new AsyncCallback(ReceiveCallback), _udpClient);
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
             }
+            // Re-arms the receive for the next datagram, also after a failed receive or handler.
+            // Only a closed socket ends receiving.
+            try
+            {
+                IAsyncResult asyncResult = _udpClient.BeginReceive(
+                    new AsyncCallback(ReceiveCallback), _udpClient);
+            }
+            catch (ObjectDisposedException) { }
         }
 
 

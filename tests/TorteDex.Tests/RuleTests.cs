@@ -76,6 +76,36 @@ namespace TorteDex.Tests
             Assert.Equal(new byte[] { 0xD6, 0xD0, 0xCE, 0xC4 }, Byte_Str_Change.StringToBytes("\u4E2D\u6587\u4E2D\u6587\u4E2D", 4));
         }
 
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void Search_broadcaster_outlives_a_failed_datagram_and_frees_its_port()
+        {
+            int port = FreePort();
+            var broadcaster = new Udp_Broadcast("127.0.0.1", port, 9);
+            var received = new BlockingCollection<byte>();
+            broadcaster.Rec_D_Handler = (ip, data) => { received.Add(data[0]); if (data[0] == 1) throw new InvalidOperationException(); };
+            broadcaster.Begin_Receive();
+            using (var device = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 0)))
+            {
+                device.Send(new byte[] { 1 }, 1, new IPEndPoint(IPAddress.Loopback, port));
+                Assert.True(received.TryTake(out byte first, 2000));
+                device.Send(new byte[] { 2 }, 1, new IPEndPoint(IPAddress.Loopback, port));
+                Assert.True(received.TryTake(out byte second, 2000));
+                Assert.Equal(2, second);
+            }
+
+            broadcaster.Close();
+            new Udp_Broadcast("127.0.0.1", port, 9).Close();
+        }
+
         [Fact]
         public void Device_name_keeps_only_printable_bytes()
         {
