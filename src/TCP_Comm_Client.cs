@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -65,13 +66,18 @@ namespace TorteDex
         /// <summary>
         /// 重連
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void RE_Connect()
         {
-            if (TcpClient != null)
-                TcpClient.Close();
-            // A closed socket cannot connect again, so a new one is created. The callbacks read
-            // the field, not the socket passed as state.
+            // A closed socket cannot connect again, so a new one is created. The callbacks work
+            // on the socket passed as state and leave one that a reconnect has replaced alone, so
+            // the field holds the new socket before the old one is closed.
+            Socket Old_Socket = TcpClient;
             TcpClient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            if (Old_Socket != null)
+                Old_Socket.Close();
+            // A close without event holds for the socket it closed; the new one raises it again.
+            Is_Do_Event = true;
             EndPoint point = new IPEndPoint(TcpClient_IPAddress, Port);
             End_Point = point;
             TcpClient.BeginConnect(point, new AsyncCallback(Get_ServerSocket), TcpClient);
@@ -100,7 +106,10 @@ namespace TorteDex
                             else
                                 break;
                         }
-                        // Sent whether or not the reconnect succeeded.
+                        // The last reconnect gets its second too. The data is then sent whether or
+                        // not the reconnect succeeded.
+                        if (!TcpClient.Connected)
+                            Thread.Sleep(1000);
                         TcpClient.SendTo(Send_Data, End_Point);//發送数据
                     });
                 }
@@ -134,14 +143,15 @@ namespace TorteDex
         }
         private void Rec_Data_Callback(IAsyncResult Result)
         {
+            Socket State_Socket = (Socket)Result.AsyncState;
             try
             {
-                int Len = TcpClient.EndReceive(Result);
+                int Len = State_Socket.EndReceive(Result);
                 byte[] Rec_Data = new byte[Len];
                 Array.Copy(Rec_Buffer, 0, Rec_Data, 0, Len);
                 // The handler also receives zero-length reads.
                 if (Rec_Data_Handle != null)
-                    Rec_Data_Handle(((IPEndPoint)TcpClient.RemoteEndPoint).Address.ToString(), Rec_Data, null, 1);
+                    Rec_Data_Handle(((IPEndPoint)State_Socket.RemoteEndPoint).Address.ToString(), Rec_Data, null, 1);
                 // A zero-length read means the peer closed. After more than Get_Empty_Pack_Max of
                 // them (3 with the default 2), the link reconnects instead of reading again.
                 if (Len == 0) Get_Empty_Pack_Count++;
@@ -151,14 +161,14 @@ namespace TorteDex
                     Get_Empty_Pack_Count = 0;
                 }
                 else
-                    TcpClient.BeginReceive(Rec_Buffer, 0, Rec_Buffer.Length, SocketFlags.None, new AsyncCallback(Rec_Data_Callback), TcpClient);
+                    State_Socket.BeginReceive(Rec_Buffer, 0, Rec_Buffer.Length, SocketFlags.None, new AsyncCallback(Rec_Data_Callback), State_Socket);
             }
             catch (System.Exception)
             {
-                if (DisConnect_Event != null && Is_Do_Event)
+                // The read of a socket that a reconnect has replaced ends without the event.
+                if (DisConnect_Event != null && Is_Do_Event && State_Socket == TcpClient)
                 {
                     DisConnect_Event();
-                    Is_Do_Event = true;
                 }
                 System.Console.WriteLine("Server Disconnected");//DisConnect Event => 觸發斷開
             }
@@ -169,11 +179,15 @@ namespace TorteDex
         /// </summary>
         private void Get_ServerSocket(IAsyncResult Result)
         {
-            // Runs for every connect attempt. EndConnect is called only on success.
-            if (!TcpClient.Connected)
+            // Runs for every connect attempt. EndConnect is called only on success. An attempt
+            // on a socket that a reconnect has since replaced is left alone.
+            Socket State_Socket = (Socket)Result.AsyncState;
+            if (State_Socket != TcpClient)
+                return;
+            if (!State_Socket.Connected)
             {
                 // With the default of 2, a device gets three attempts in all before
-                // DisConnect_Event is raised.
+                // DisConnect_Event is raised. A connect starts the count again.
                 if (Re_Connect_Times > Re_Connect_Count)
                 {
                     Console.WriteLine("Connect Unsuccess , Reconnect");
@@ -189,7 +203,8 @@ namespace TorteDex
             }
             else
             {
-                TcpClient.EndConnect(Result);
+                State_Socket.EndConnect(Result);
+                Re_Connect_Count = 0;
                  System.Console.WriteLine("Connected Serve");
                 // Receiving starts before the connected event, so a reply to the first send is not
                 // missed.

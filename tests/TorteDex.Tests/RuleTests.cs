@@ -107,6 +107,72 @@ namespace TorteDex.Tests
         }
 
         [Fact]
+        public void TCP_link_raises_its_disconnect_only_for_a_real_one()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var link = new TCP_Comm_Client(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+            var connected = new SemaphoreSlim(0);
+            var disconnected = new SemaphoreSlim(0);
+            link.Connect_Handle_Event += c => connected.Release();
+            link.DisConnect_Event += () => disconnected.Release();
+
+            link.TCP_BeginConnect();
+            Assert.True(connected.Wait(3000));
+            // A reconnect replaces the socket under a pending read.
+            link.RE_Connect();
+            Assert.True(connected.Wait(3000));
+            // A close without event, then a reconnect, then a real close.
+            link.TCP_Close_Without_Event();
+            link.RE_Connect();
+            Assert.True(connected.Wait(3000));
+            Thread.Sleep(300);
+            Assert.Equal(0, disconnected.CurrentCount);
+            link.TCP_Close();
+            Assert.True(disconnected.Wait(3000));
+            listener.Stop();
+        }
+
+        [Fact]
+        public void TCP_link_reconnect_outlives_the_attempt_it_replaces()
+        {
+            // A listen queue that is full leaves a connect pending.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start(1);
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var fillers = new List<Socket>();
+            for (int i = 0; i < 2; i++)
+            {
+                var filler = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                filler.Connect(IPAddress.Loopback, port);
+                fillers.Add(filler);
+            }
+            var link = new TCP_Comm_Client(IPAddress.Loopback, port);
+            var connected = new SemaphoreSlim(0);
+            int disconnects = 0;
+            link.Connect_Handle_Event += c => connected.Release();
+            link.DisConnect_Event += () => Interlocked.Increment(ref disconnects);
+
+            link.TCP_BeginConnect();
+            Thread.Sleep(200);
+            link.RE_Connect();
+            Thread.Sleep(200);
+            listener.AcceptSocket();
+            listener.AcceptSocket();
+
+            Assert.True(connected.Wait(5000));
+            Thread.Sleep(500);
+            Assert.Equal(0, disconnects);
+            // Only the new socket connects; no replaced attempt is left running.
+            listener.AcceptSocket();
+            Thread.Sleep(300);
+            Assert.False(listener.Pending());
+            link.TCP_Close_Without_Event();
+            fillers.ForEach(filler => filler.Close());
+            listener.Stop();
+        }
+
+        [Fact]
         public void Device_name_keeps_only_printable_bytes()
         {
             var info = new DeviceInfo { DeviceNameData = new byte[] { 0x03, (byte)'D', (byte)'I', (byte)'O', (byte)'_', (byte)'1', (byte)'6', 0x00, 0xFF, (byte)'.' } };
