@@ -403,10 +403,11 @@ namespace TorteDex
 				return;
 			}
 			int index = 0;
-			// With no selection SelectedIndex is -1, so the first device is used.
-			if (devGrid.SelectedIndex > 0)
+			// With no selection the first device is used. The selected item is looked up in the
+			// list, since a sorted grid shows the rows in another order.
+			if (devGrid.SelectedItem != null)
 			{
-				index = devGrid.SelectedIndex;
+				index = devInfoList.IndexOf((DeviceInfo)devGrid.SelectedItem);
 			}
 			this.readDSP = new ReadDSP();
 			this.readDSP.Info = (DeviceInfo)devInfoList[index];
@@ -433,9 +434,9 @@ namespace TorteDex
 				return;
 			}
 			int index = 0;
-			if (this.devGrid.SelectedIndex > 0)
+			if (this.devGrid.SelectedItem != null)
 			{
-				index = this.devGrid.SelectedIndex;
+				index = this.devInfoList.IndexOf((DeviceInfo)this.devGrid.SelectedItem);
 			}
 
 			progress = new UpdateProgress();
