@@ -126,14 +126,13 @@ namespace TorteDex
             Reconnect_Timer.Start();
         }
         /// <summary>
-        /// On a watcher error, small index 0 is resent through sendCMD_MCU_FirmwareUpdate at
-        /// picSeg_1024Pkindex.
+        /// On a watcher error, small index 0 of the picture segment picSeg_1024Pkindex is resent.
         /// </summary>
         private void M_rpm700PICUpdateWatcher_onUDPWahterEventChange(int appid, int devid)
         {
             if (m_rpm700PICUpdateWatcher.isError)
             {
-                sendCMD_MCU_FirmwareUpdate(new DeviceInfo(appid, devid), XData.gi.picSeg_1024Pkindex, 0);
+                sendCMD_RPM700PIC_Update(new DeviceInfo(appid, devid), XData.gi.picSeg_1024Pkindex, 0);
             }
             else
             {
@@ -383,7 +382,7 @@ namespace TorteDex
         }
         /// <summary>
         /// Retries DSP EnterReady with the slot 14 segment count while DCounter is 0 to 3; the
-        /// fifth tick stops the timer. Nothing in this class resets DCounter.
+        /// fifth tick stops the timer. beginUpdateDSP resets DCounter when it starts the timer.
         /// </summary>
         void DSPReadyLoopTimerTick(object sender, EventArgs e)
         {
@@ -1014,8 +1013,11 @@ namespace TorteDex
                     for (int i = 0; i < 15; i++)
                     {
                         // Saved checksums are hex bytes under section Codis, one per slot. A
-                        // missing or non-hex value throws here, outside the try above.
-                        m_checkSumOld[i] = Convert.ToByte(iniop.IniReadValue("Codis", LConst.KEY_CODISM[i]), 16);
+                        // missing key reads as 0; a non-hex value throws here, outside the try
+                        // above.
+                        string Saved_Checksum = iniop.IniReadValue("Codis", LConst.KEY_CODISM[i]);
+                        if (Saved_Checksum != "")
+                            m_checkSumOld[i] = Convert.ToByte(Saved_Checksum, 16);
                       
                     }
 
@@ -1188,9 +1190,9 @@ namespace TorteDex
         /// <param name="e"></param>
         private void updateDSPBtn_Click(object sender, RoutedEventArgs e)
         {
-            // Always takes the slot 14 path, whatever the device.
+            // AppID 37 or 38 takes the slot 1 image, as after an MCU update; the others slot 14.
             CMDSender.Current_Update_Type = 2;
-            beginUpdateDSP(1);
+            beginUpdateDSP(Info.AppID == 37 || Info.AppID == 38 ? 0 : 1);
         }
 
         private void RadioButton_Click(object sender, RoutedEventArgs e)
@@ -1752,6 +1754,7 @@ namespace TorteDex
             {
 
                 CMDSender.sendCMD_DSP_EnterReady(NetUdpClient.netUdpClient, Info, totalSegNum_1024[14]);
+                DCounter = 0;
                 DSPReadyLoopTimer.Start();
             }
             UpdateIndexLed();
@@ -1875,7 +1878,19 @@ namespace TorteDex
                         m_dranovexZoneLoaderWather.devID = PRIID;
                         d_dranovexZoneLoaderWather.appID = appID;
                         d_dranovexZoneLoaderWather.devID = PRIID;
-                        if (CMDSender.Current_Update_Type == 1)//mcu
+                        if (CMDSender.Current_Update_Type == 1 && appID == CommConst.RPM700_APPID && RPM700UpdateTypeindex == 1)//picture
+                        {
+                            if ((wPck1024Sindex - XData.gi.picSeg_1024Pkindex) <= 5) // 错误code返回时 位置错乱 不同步 强容错
+                            {
+                                XData.gi.picSeg_1024Pkindex = wPck1024Sindex;
+                            }
+                            m_rpm700PICUpdateWatcher.appID = appID;
+                            m_rpm700PICUpdateWatcher.devID = PRIID;
+                            sendCMD_RPM700PIC_Update(new DeviceInfo(appID, PRIID), XData.gi.picSeg_1024Pkindex, 0);
+                            this.m_rpm700PICUpdateWatcher.isError = true;
+                            this.m_rpm700PICUpdateWatcher.runWahter();
+                        }
+                        else if (CMDSender.Current_Update_Type == 1)//mcu
                         {
                             // The device's segment index is taken when it is at most 5 ahead of
                             // ours. Any lower index is always taken, because the difference is
