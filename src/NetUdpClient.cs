@@ -52,13 +52,17 @@ namespace TorteDex
                 IPEndPoint from = null;
                 byte[] data = udpClient.EndReceive(async, ref from);
                 DataReceiveEvent?.Invoke(from.Address.ToString(), data, async, 0);
-                // After any exception, including one from a closed socket, receiving stops.
-                udpClient.BeginReceive(new AsyncCallback(ReceiveCallback), udpClient);
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
             }
+            // As in Udp_Broadcast, only a closed socket ends receiving.
+            try
+            {
+                udpClient.BeginReceive(new AsyncCallback(ReceiveCallback), udpClient);
+            }
+            catch (ObjectDisposedException) { }
         }
     }
 }

@@ -69,8 +69,12 @@ namespace TorteDex.Tests
             NetUdpClient.shareClient();
             NetUdpClient.netUdpClient.ReceiveMulticast("127.0.0.1");
             var received = new BlockingCollection<byte[]>();
+            // A handler that fails on the first report does not end receiving.
+            bool failed = false;
+            NetUdpClient.netUdpClient.DataReceiveEvent += (ip, data, async, model) => { if (!failed) { failed = true; throw new InvalidOperationException(); } };
             NetUdpClient.netUdpClient.DataReceiveEvent += (ip, data, async, model) => received.Add(data);
 
+            CMDSender.sendCMD_scanDevicesID(NetUdpClient.netUdpClient);
             CMDSender.sendCMD_scanDevicesID(NetUdpClient.netUdpClient);
 
             Assert.True(received.TryTake(out byte[] report, 5000));
