@@ -40,18 +40,16 @@ namespace TorteDex
             {
                 Str = STR.Substring(0, Len);
             }
-            if (Str.Length <= Len)
+            byte[] Encoded = Encoding.GetEncoding("gb2312").GetBytes(Str);
+            Array.Copy(Encoded, 0, Str_Byte, 0, Math.Min(Encoded.Length, Len));
+            for (int i = Len - 1; i > -1; i--)
             {
-                Array.Copy(Encoding.GetEncoding("gb2312").GetBytes(Str), 0, Str_Byte, 0, Math.Min(Encoding.GetEncoding("gb2312").GetBytes(Str).Length, Len));
-                for (int i = Len - 1; i > -1; i--)
+                if (Str_Byte[i] == 0x20 || Str_Byte[i] == 0x00)
                 {
-                    if (Str_Byte[i] == 0x20 || Str_Byte[i] == 0x00)
-                    {
-                        Str_Byte[i] = 0x00;
-                    }
-                    else
-                        break;
+                    Str_Byte[i] = 0x00;
                 }
+                else
+                    break;
             }
             return Str_Byte;
         }
