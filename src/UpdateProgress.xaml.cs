@@ -25,7 +25,7 @@ namespace TorteDex
         [DllImport("kernel32")]
         private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
         public MainWindow MW;
-        public const int MaxPic = 11;
+        public const int MaxPic = LConst.Max_RPM700PIC;
         public const int DetalDifValue = 5;
         /// <summary>
         /// Pause in ms after every chunk sent by SendCutData. It is static, so all windows share
@@ -69,7 +69,7 @@ namespace TorteDex
         {
             InitializeComponent();
             // One buffer per firmware slot 0–14, filled by readFileFromLocal.
-            m_fileWare = new byte[15][];
+            m_fileWare = new byte[LConst.MaxFileWareNo][];
 
             mcuReadyLoopTimer.Interval = new TimeSpan(0, 0, 6);
             mcuReadyLoopTimer.Tick += mcuReadyLoopTimerTick;
@@ -283,7 +283,7 @@ namespace TorteDex
                 CMDSender.sendCMD_MCU_GotoReset(NetUdpClient.netUdpClient, Info);
                 // AppID 43 and 124 get GotoReset three times, 1 s apart, which blocks the UI for
                 // about 2 s more.
-                if (Info.AppID == 43 || Info.AppID == 124)
+                if (Info.AppID == CommConst.AVS_DIO24_APPID || Info.AppID == CommConst.DIO16_APPID)
                 {
                     Thread.Sleep(1000);
                     CMDSender.sendCMD_MCU_GotoReset(NetUdpClient.netUdpClient, Info);
@@ -392,7 +392,7 @@ namespace TorteDex
             }
             else
             {
-                CMDSender.sendCMD_DSP_EnterReady(NetUdpClient.netUdpClient, Info, totalSegNum_1024[14]);
+                CMDSender.sendCMD_DSP_EnterReady(NetUdpClient.netUdpClient, Info, totalSegNum_1024[LConst.DIO_DSP]);
                 DCounter++;
             }
         }
@@ -449,7 +449,7 @@ namespace TorteDex
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            if (Info.AppID == 56)
+            if (Info.AppID == CommConst.RPM700_APPID)
             {
                 rpm700Grid.Visibility = Visibility.Visible;
                 this.clearAllPicStatus();
@@ -465,15 +465,15 @@ namespace TorteDex
                 // AppID 43 and 124 repoint FIRMWARE_Files slots 5 and 14 before loadFirmwares
                 // reads them. FIRMWARE_Files is static, so the change also holds for windows
                 // opened later.
-                if (Info.AppID == 43)
+                if (Info.AppID == CommConst.AVS_DIO24_APPID)
                 {
-                    LConst.FIRMWARE_Files[5] = LConst.DIO24_MCU_Fimware_Name;
-                    LConst.FIRMWARE_Files[14] = LConst.AVS_DIO24_DSP_Name;
+                    LConst.FIRMWARE_Files[LConst.DS] = LConst.DIO24_MCU_Fimware_Name;
+                    LConst.FIRMWARE_Files[LConst.DIO_DSP] = LConst.AVS_DIO24_DSP_Name;
                 }
-                if (Info.AppID == 124)
+                if (Info.AppID == CommConst.DIO16_APPID)
                 {
-                    LConst.FIRMWARE_Files[5] = LConst.DIO16_MCU_Fimware_Name;
-                    LConst.FIRMWARE_Files[14] = LConst.AVS_DIO16_DSP_Name;
+                    LConst.FIRMWARE_Files[LConst.DS] = LConst.DIO16_MCU_Fimware_Name;
+                    LConst.FIRMWARE_Files[LConst.DIO_DSP] = LConst.AVS_DIO16_DSP_Name;
                 }
                 dspPanel.Visibility = Visibility.Visible;
                 if ((Info.AppID == CommConst.AVS_DIO24_APPID || Info.AppID == CommConst.DIO16_APPID) && MW.Update_Ver == 1)
@@ -540,7 +540,7 @@ namespace TorteDex
                 int currentValidPackageDataLength = 0;
                 // Chunks per frame, rounded up. A 1041-byte frame gives 1040 / 470 + 1 = 3 chunks
                 // of 470, 470 and 101 bytes; a 1042-byte frame gives 470, 470 and 102.
-                int PackageCount = (data.Length - 1) / 470 + 1;
+                int PackageCount = (data.Length - 1) / LConst.Max_UDPData + 1;
                 if (index == 0)
                 {
                     dataList.Clear();
@@ -552,7 +552,7 @@ namespace TorteDex
             
                     // A chunk closes at 470 bytes or at the last byte of data, so only the final
                     // chunk can be short. curValidPackageLength carries its real length.
-                    if (lstData.Count == 470 || dataIndex == data.Length)
+                    if (lstData.Count == LConst.Max_UDPData || dataIndex == data.Length)
                         {
                             cutInfo.curValidPackageLength = currentValidPackageDataLength;
                             cutInfo.PackageCount = PackageCount;
@@ -594,44 +594,44 @@ namespace TorteDex
             switch (devinfo.AppID)
             {
                 case CommConst.AVS_906_APPID:
-                    FlagIndex = 0;
+                    FlagIndex = LConst.DRANOVEX_MCU;
                     break;
                 case CommConst.AVS_64RPM_APPID:
-                    FlagIndex = 2;
+                    FlagIndex = LConst.RPM_MCU;
                     break;
                 case CommConst.AVS_64RFM_APPID:
-                    FlagIndex = 3;
+                    FlagIndex = LConst.RFM_MCU;
                     break;
                 case CommConst.AVS_906EX_APPID:
-                    FlagIndex = 4;
+                    FlagIndex = LConst.DRANOVEX3606EX_MCU;
                     break;
                 case CommConst.AVS_DIO24_APPID:
                 case CommConst.DIO16_APPID:
-                    FlagIndex = 5;
+                    FlagIndex = LConst.DS;
                     break;
                 case CommConst.ULTIMO_CODEC_APPID:
-                    FlagIndex = 6;
+                    FlagIndex = LConst.AH;
                     break;
                 case CommConst.DSS_808_APPID:
-                    FlagIndex = 7;
+                    FlagIndex = LConst.DS08;
                     break;
                 case CommConst.AVS_100RVC_APPID:
-                    FlagIndex = 8;
+                    FlagIndex = LConst.RVC;
                     break;
                 case CommConst.ULTIMO_CODEC_T_APPID:
-                    FlagIndex = 9;
+                    FlagIndex = LConst.DS02;
                     break;
                 case CommConst.AVS_100BGM_APPID:
-                    FlagIndex = 10;
+                    FlagIndex = LConst.BGM;
                     break;
                 case CommConst.AVS_40B_APPID:
-                    FlagIndex = 11;
+                    FlagIndex = LConst.AD40;
                     break;
                 case CommConst.PX60_APPID:
-                    FlagIndex = 12;
+                    FlagIndex = LConst.PXE;
                     break;
                 case CommConst.RPM700_APPID:
-                    FlagIndex = 13;
+                    FlagIndex = LConst.RPM700;
                     break;
 
 
@@ -657,10 +657,10 @@ namespace TorteDex
            
             // getArayData always yields 1024 bytes. That leaves 17 bytes of the 1041-byte frame
             // for what Command adds, or 18 for RPM700, whose header also takes the segment index.
-            int PackageLen = 1041;
-            if(FlagIndex == 13)
+            int PackageLen = LConst.Firmware_TransLen;
+            if(FlagIndex == LConst.RPM700)
             {
-                PackageLen = 1042;
+                PackageLen = LConst.Firmware_TransLenRPM700;
             }
             CMDSender.CutInfo cutInfo = new CMDSender.CutInfo
             {
@@ -681,7 +681,7 @@ namespace TorteDex
                     Command command = new Command(PackageLen, CommConst.FW_oldframes);
                     command.APP_ID = cutInfo._DeviceProvision.AppID;
                     command.Device_ID = cutInfo._DeviceProvision.DeviceID;
-                    if (FlagIndex == 13)
+                    if (FlagIndex == LConst.RPM700)
                         sendallbyte = command.getPackage_withDataArrayRPM700_HeaderMCU(arrayData, pk1024_Segindex);
                     else
                         sendallbyte = command.getPackage_withDataArray_HeaderMCU(arrayData);
@@ -703,7 +703,7 @@ namespace TorteDex
                     Command command = new Command(PackageLen, CommConst.FW_oldframes);
                     command.APP_ID = cutInfo._DeviceProvision.AppID;
                     command.Device_ID = cutInfo._DeviceProvision.DeviceID;
-                    if (FlagIndex == 13)
+                    if (FlagIndex == LConst.RPM700)
                         sendallbyte = command.getPackage_withDataArrayRPM700_HeaderMCU(arrayData, pk1024_Segindex);
                     else
                         sendallbyte = command.getPackage_withDataArray_HeaderMCU_WithIndex(arrayData, pk1024_Segindex);
@@ -728,7 +728,7 @@ namespace TorteDex
             NetUdpClient.netUdpClient.mDevinfo = devinfo;
             byte[] arrayData = new byte[0];
 
-            int PackageLen = 1042;
+            int PackageLen = LConst.Firmware_TransLenRPM700;
 
             CMDSender.CutInfo cutInfo = new CMDSender.CutInfo
             {
@@ -771,20 +771,20 @@ namespace TorteDex
             switch (devinfo.AppID)
             {
                 case CommConst.AVS_906_APPID:
-                    FlagIndex = 1;
+                    FlagIndex = LConst.DRANOVEX_DSP;
                     break;
                 case CommConst.AVS_906EX_APPID:
-                    FlagIndex = 1;
+                    FlagIndex = LConst.DRANOVEX_DSP;
                     break;
                 case CommConst.AVS_DIO24_APPID:
                 case CommConst.DIO16_APPID:
-                    FlagIndex = 14;
+                    FlagIndex = LConst.DIO_DSP;
                     break;
                 default:
                     break;
             }
             if (FlagIndex == -1) return;
-            int PackageLen = 1041;
+            int PackageLen = LConst.Firmware_TransLen;
             CMDSender.CutInfo cutInfo = new CMDSender.CutInfo
             {
                 _Cilent = NetUdpClient.netUdpClient,
@@ -835,14 +835,14 @@ namespace TorteDex
 
         public bool IsChecked_Fileware = false;
         public bool IsFilewareTrue = true;
-        public byte[] m_checkSumNew = new byte[15];
-        public byte[] m_checkSumOld = new byte[15];
+        public byte[] m_checkSumNew = new byte[LConst.MaxFileWareNo];
+        public byte[] m_checkSumOld = new byte[LConst.MaxFileWareNo];
         int fileLen = 0;
         byte[] tmp = new byte[15];
         /// <summary>
         /// Segment count per slot, indexed by slot number.
         /// </summary>
-        int[] totalSegNum_1024 = new int[25];
+        int[] totalSegNum_1024 = new int[LConst.MaxFileWareNum];
         bool IS_ONLY_UPDATA_MCU = false;
 
         /// <summary>
@@ -854,20 +854,20 @@ namespace TorteDex
             switch (Info.AppID)
             {
                 case CommConst.AVS_906_APPID:
-                    if (load_firmwareFile(0)) addLog("Load AVS 900 MCU lib file successfully."); else addLog("Load AVS 900 MCU lib file failed.");
-                    if (load_firmwareFile(1)) addLog("Load AVS 900 DSP lib file successfully."); else addLog("Load AVS 900 DSP lib file failed.");
+                    if (load_firmwareFile(LConst.DRANOVEX_MCU)) addLog("Load AVS 900 MCU lib file successfully."); else addLog("Load AVS 900 MCU lib file failed.");
+                    if (load_firmwareFile(LConst.DRANOVEX_DSP)) addLog("Load AVS 900 DSP lib file successfully."); else addLog("Load AVS 900 DSP lib file failed.");
                     break;
                 case CommConst.AVS_64RPM_APPID:
-                    if (load_firmwareFile(2)) addLog("Load AVS 64 RPM MCU lib file successfully."); else addLog("Load AVS 64 RPM MCU lib file failed.");
+                    if (load_firmwareFile(LConst.RPM_MCU)) addLog("Load AVS 64 RPM MCU lib file successfully."); else addLog("Load AVS 64 RPM MCU lib file failed.");
                     break;
                 case CommConst.AVS_64RFM_APPID:
-                    if (load_firmwareFile(3)) addLog("Load AVS 64 RFM MCU lib file successfully."); else addLog("Load AVS 64 RFM MCU lib file failed.");
+                    if (load_firmwareFile(LConst.RFM_MCU)) addLog("Load AVS 64 RFM MCU lib file successfully."); else addLog("Load AVS 64 RFM MCU lib file failed.");
                     break;
                 case CommConst.AVS_906EX_APPID:
                     {
                         string mfile = System.AppDomain.CurrentDomain.BaseDirectory + @"lib\" + LConst.getEX_MCU_NameByID();
                         bool isok = false;
-                        if (load_firmwareFile(4))
+                        if (load_firmwareFile(LConst.DRANOVEX3606EX_MCU))
                         {
                             if (File.Exists(mfile))
                             {
@@ -885,56 +885,56 @@ namespace TorteDex
                                 System.Diagnostics.Debug.WriteLine("file " + mfile + " is not exist ");
                             }
                         }
-                        if (load_firmwareFile(1)) addLog("Load AVS 900 EX DSP lib file successfully."); else addLog("Load AVS 900 EX DSP lib file failed.");
+                        if (load_firmwareFile(LConst.DRANOVEX_DSP)) addLog("Load AVS 900 EX DSP lib file successfully."); else addLog("Load AVS 900 EX DSP lib file failed.");
 
                     }
                     break;
                 case CommConst.AVS_DIO24_APPID:
                 case CommConst.DIO16_APPID:
                     {
-                        if (load_firmwareFile(5)) addLog("Load MCU lib file successfully."); else addLog("Load MCU lib file failed.");
+                        if (load_firmwareFile(LConst.DS)) addLog("Load MCU lib file successfully."); else addLog("Load MCU lib file failed.");
                         // The DSP image is not loaded for the MCU-only firmware version.
                         if (MW.Update_Ver != MW.Only_Mcu_Ver)
                         {
-                            if (load_firmwareFile(14)) addLog("Load DSP lib file successfully."); else addLog("Load DSP lib file failed.");
+                            if (load_firmwareFile(LConst.DIO_DSP)) addLog("Load DSP lib file successfully."); else addLog("Load DSP lib file failed.");
                         }
                     }
                     break;
                 case CommConst.ULTIMO_CODEC_APPID:
                     {
-                        if (load_firmwareFile(6)) addLog("Load UltimoCodec lib file successfully."); else addLog("Load UltimoCodec lib file failed.");
+                        if (load_firmwareFile(LConst.AH)) addLog("Load UltimoCodec lib file successfully."); else addLog("Load UltimoCodec lib file failed.");
                     }
                     break;
                 case CommConst.DSS_808_APPID:
                     {
-                        if (load_firmwareFile(7)) addLog("Load DSS 808 MCU lib file successfully."); else addLog("Load DSS 808 MCU lib file failed.");
+                        if (load_firmwareFile(LConst.DS08)) addLog("Load DSS 808 MCU lib file successfully."); else addLog("Load DSS 808 MCU lib file failed.");
                     }
                     break;
                 case CommConst.AVS_100RVC_APPID:
                     {
-                        if (load_firmwareFile(8)) addLog("Load AVS 100 RVC MCU lib file successfully."); else addLog("Load AVS 100 RVC lib file failed.");
+                        if (load_firmwareFile(LConst.RVC)) addLog("Load AVS 100 RVC MCU lib file successfully."); else addLog("Load AVS 100 RVC lib file failed.");
                     }
                     break;
                 case CommConst.ULTIMO_CODEC_T_APPID:
                     {
-                        if (load_firmwareFile(9)) addLog("Load UltimoCodec MCU lib file successfully."); else addLog("Load UltimoCodec MCU lib file failed.");
+                        if (load_firmwareFile(LConst.DS02)) addLog("Load UltimoCodec MCU lib file successfully."); else addLog("Load UltimoCodec MCU lib file failed.");
                     }
                     break;
                 case CommConst.AVS_100BGM_APPID:
                     {
-                        if (load_firmwareFile(10)) addLog("Load BGM MCU lib file successfully."); else addLog("Load BGM MCU lib file failed.");
+                        if (load_firmwareFile(LConst.BGM)) addLog("Load BGM MCU lib file successfully."); else addLog("Load BGM MCU lib file failed.");
                     }
                     break;
                 case CommConst.AVS_40B_APPID:
                     {
-                        if (load_firmwareFile(11)) addLog("Load AVS 40D MCU lib file successfully."); else addLog("Load AVS 40D MCU lib file failed.");
+                        if (load_firmwareFile(LConst.AD40)) addLog("Load AVS 40D MCU lib file successfully."); else addLog("Load AVS 40D MCU lib file failed.");
                     }
                     break;
                 case CommConst.RPM700_APPID:
                     {
-                        load_firmwareFile(13);
+                        load_firmwareFile(LConst.RPM700);
 
-                        if (load_firmwareFile(13)) addLog("Load RPM900 MCU lib file successfully."); else addLog("Load RPM900 MCU lib file failed.");
+                        if (load_firmwareFile(LConst.RPM700)) addLog("Load RPM900 MCU lib file successfully."); else addLog("Load RPM900 MCU lib file failed.");
                     }
                     break;
                 case CommConst.AVS_40D_APPID:
@@ -964,7 +964,7 @@ namespace TorteDex
             // Slots 5, 6 and 9 come from lib\V1 or lib\V2 according to MW.Update_Ver. Slot 14
             // always comes from lib\V2, and every other slot from lib. For slots 5, 6 and 9 with
             // any other Update_Ver no path is set, and the load reports failure.
-            if (flag == 5)//different firmware MCU is diffrent
+            if (flag == LConst.DS)//different firmware MCU is diffrent
             {
                 if (MW.Update_Ver == 1)
                 {
@@ -975,11 +975,11 @@ namespace TorteDex
                     filepath = System.AppDomain.CurrentDomain.BaseDirectory + @"lib\V2\" + LConst.FIRMWARE_Files[flag];
                 }
             }
-            else if (flag == 14)
+            else if (flag == LConst.DIO_DSP)
             {
                 filepath = System.AppDomain.CurrentDomain.BaseDirectory + @"lib\V2\" + LConst.FIRMWARE_Files[flag];
             }
-            else if (flag == 9 || flag == 6)  //UC-12、UC-24s-t
+            else if (flag == LConst.DS02 || flag == LConst.AH)  //UC-12、UC-24s-t
             {
                 if (MW.Update_Ver == 1)
                 {
@@ -1010,12 +1010,12 @@ namespace TorteDex
                 IOOperationINI iniop = new IOOperationINI(ini);
                 if (iniop.ExistINIFile())
                 {
-                    for (int i = 0; i < 15; i++)
+                    for (int i = 0; i < LConst.MaxFileWareNo; i++)
                     {
                         // Saved checksums are hex bytes under section Codis, one per slot. A
                         // missing key reads as 0; a non-hex value throws here, outside the try
                         // above.
-                        string Saved_Checksum = iniop.IniReadValue("Codis", LConst.KEY_CODISM[i]);
+                        string Saved_Checksum = iniop.IniReadValue(LConst.INI_CHECKED_Section, LConst.KEY_CODISM[i]);
                         if (Saved_Checksum != "")
                             m_checkSumOld[i] = Convert.ToByte(Saved_Checksum, 16);
                       
@@ -1023,7 +1023,7 @@ namespace TorteDex
 
                     // IsChecked is read as an integer: 0 turns checking off and any other number
                     // turns it on.
-                    IsChecked_Fileware = Convert.ToBoolean(Convert.ToInt32(iniop.IniReadValue("Codis", "IsChecked")));
+                    IsChecked_Fileware = Convert.ToBoolean(Convert.ToInt32(iniop.IniReadValue(LConst.INI_CHECKED_Section, LConst.INI_KEY_ISCHECKED)));
                 }
                 byte checksum = 0;
 
@@ -1037,17 +1037,17 @@ namespace TorteDex
 
                 m_checkSumNew[flag] = checksum;
                 System.Diagnostics.Debug.WriteLine(checksum);
-                IsFilewareTrue = m_checkSumOld[flag] == m_checkSumNew[flag]? true: false;
+                IsFilewareTrue = m_checkSumOld[flag] == m_checkSumNew[flag];
                 // The new checksum is stored when it matches, or when checking is off. With
                 // checking on and a mismatch, the stored value is kept and the window shows an
                 // error and closes. Values are written as hex without a leading zero (0x0A as
                 // "a"), which reads back to the same byte.
                 if (IsFilewareTrue)
-                    WritePrivateProfileString("Codis", LConst.KEY_CODISM[flag], Convert.ToString(m_checkSumNew[flag], 16), ini);
+                    WritePrivateProfileString(LConst.INI_CHECKED_Section, LConst.KEY_CODISM[flag], Convert.ToString(m_checkSumNew[flag], 16), ini);
                 else
                 {
                     if (!IsChecked_Fileware)
-                        WritePrivateProfileString("Codis", LConst.KEY_CODISM[flag], Convert.ToString(m_checkSumNew[flag], 16), ini);
+                        WritePrivateProfileString(LConst.INI_CHECKED_Section, LConst.KEY_CODISM[flag], Convert.ToString(m_checkSumNew[flag], 16), ini);
                 }
                 if (IsChecked_Fileware)
                 {
@@ -1078,7 +1078,7 @@ namespace TorteDex
             // The buffer is whole 1024-byte segments pre-filled with 0xFF, so bytes past the end
             // of the file in the last segment read as 0xFF. The Array.Copy of fileLen bytes in
             // readFileFromLocal needs the buffer to be at least fileLen long.
-            int alllen = IOBinaryOperation.calcDataSegments_fromFileLen(len) * 1024;
+            int alllen = IOBinaryOperation.calcDataSegments_fromFileLen(len) * LConst.Firmware_Max_len;
             m_fileWare[flag] = new byte[alllen];
             ArrayList.Repeat(imod, alllen).CopyTo(m_fileWare[flag], 0);
         }
@@ -1115,7 +1115,7 @@ namespace TorteDex
 
                     // The DIO16 DSP image has the bit order of every byte reversed (Change_B)
                     // before it is copied into the buffer.
-                    if (flag == 14 && Info.AppID == CommConst.DIO16_APPID)
+                    if (flag == LConst.DIO_DSP && Info.AppID == CommConst.DIO16_APPID)
                     {
                        List<byte> l = new List<byte>();
                         for (int i = 0; i < tmp.Length; i++)
@@ -1192,7 +1192,7 @@ namespace TorteDex
         {
             // AppID 37 or 38 takes the slot 1 image, as after an MCU update; the others slot 14.
             CMDSender.Current_Update_Type = 2;
-            beginUpdateDSP(Info.AppID == 37 || Info.AppID == 38 ? 0 : 1);
+            beginUpdateDSP(Info.AppID == CommConst.AVS_906_APPID || Info.AppID == CommConst.AVS_906EX_APPID ? 0 : 1);
         }
 
         private void RadioButton_Click(object sender, RoutedEventArgs e)
@@ -1259,7 +1259,7 @@ namespace TorteDex
 
             #region dio16 针对升级给dio 发特定命令  给dio进入workmode 
             CMDSender.sendCMD_MCU_GotoReset(NetUdpClient.netUdpClient, Info);
-            if (Info.AppID == 43 || Info.AppID == 124)
+            if (Info.AppID == CommConst.AVS_DIO24_APPID || Info.AppID == CommConst.DIO16_APPID)
             {
                 Thread.Sleep(1000);
                 CMDSender.sendCMD_MCU_GotoReset(NetUdpClient.netUdpClient, Info);
@@ -1373,14 +1373,14 @@ namespace TorteDex
                  progressBar.Maximum = totalSegNum_1024[LConst.getEX_MCU_FlagByAppID(appID)];
                  progressBar.Value = 0;
                  // App ID 56 in picture mode uses the picture packet count as the maximum instead.
-                 if (appID == 56 && RPM700UpdateTypeindex == 1)
+                 if (appID == CommConst.RPM700_APPID && RPM700UpdateTypeindex == 1)
                  {
                      progressBar.Maximum = XData.gi.pk1024TotalNum;
                  }
              });
 
             segindex_1024Mcu = 0;
-            if (appID == 56 && RPM700UpdateTypeindex == 1)
+            if (appID == CommConst.RPM700_APPID && RPM700UpdateTypeindex == 1)
             {
                 XData.gi.picSeg_1024Pkindex = 0;
             }
@@ -1395,8 +1395,8 @@ namespace TorteDex
             int MCUFlag = data[7] * 256 + data[8];
             int PackageIndex = data[11] * 100 + data[12];
             int indexMax = 0;
-            if (curDeviceID == 37 || curDeviceID == CommConst.AVS_906EX_APPID) indexMax = totalSegNum_1024[1] - 1;
-            if (curDeviceID == CommConst.AVS_DIO24_APPID|| curDeviceID == CommConst.DIO16_APPID) indexMax = totalSegNum_1024[14] - 1;
+            if (curDeviceID == CommConst.AVS_906_APPID || curDeviceID == CommConst.AVS_906EX_APPID) indexMax = totalSegNum_1024[LConst.DRANOVEX_DSP] - 1;
+            if (curDeviceID == CommConst.AVS_DIO24_APPID|| curDeviceID == CommConst.DIO16_APPID) indexMax = totalSegNum_1024[LConst.DIO_DSP] - 1;
             progressBar.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)delegate ()
             {
                 conLed0.Background = Brushes.Gray;
@@ -1666,12 +1666,12 @@ namespace TorteDex
                      // timer. Current_Update_Type 2 sends later error blocks to the DSP stream.
                      if (isContinue)
                      {
-                         if (Info.AppID == 37 || Info.AppID == 38)
+                         if (Info.AppID == CommConst.AVS_906_APPID || Info.AppID == CommConst.AVS_906EX_APPID)
                          {
                              beginUpdateDSP(0);
                              CMDSender.Current_Update_Type = 2;
                          }
-                         if (Info.AppID == 43 || Info.AppID == 124)
+                         if (Info.AppID == CommConst.AVS_DIO24_APPID || Info.AppID == CommConst.DIO16_APPID)
                          {
                              beginUpdateDSP(1);
                              CMDSender.Current_Update_Type = 2;
@@ -1748,12 +1748,12 @@ namespace TorteDex
 
             if (Dsp_Num == 0)
             {
-                CMDSender.sendCMD_DSP_EnterReady(NetUdpClient.netUdpClient, Info, totalSegNum_1024[1]);
+                CMDSender.sendCMD_DSP_EnterReady(NetUdpClient.netUdpClient, Info, totalSegNum_1024[LConst.DRANOVEX_DSP]);
             }
             else if (Dsp_Num == 1)
             {
 
-                CMDSender.sendCMD_DSP_EnterReady(NetUdpClient.netUdpClient, Info, totalSegNum_1024[14]);
+                CMDSender.sendCMD_DSP_EnterReady(NetUdpClient.netUdpClient, Info, totalSegNum_1024[LConst.DIO_DSP]);
                 DCounter = 0;
                 DSPReadyLoopTimer.Start();
             }
@@ -1840,7 +1840,7 @@ namespace TorteDex
 
                         // Over TCP (Connect_Model 1) the reconnect cycle is paused while a data
                         // request is handled. Its attempt count is reset below unless this was the
-                        // last segment, index totalSegNum_1024[14] - 1.
+                        // last segment, index totalSegNum_1024[LConst.DIO_DSP] - 1.
                         if (Info.Connect_Model == 1)
                         {
                             this.Reconnect_Timer.Stop();
@@ -1849,7 +1849,7 @@ namespace TorteDex
                         iread_Device_DodDSP_Program(data);
 
                         //升级DIO16时 中途TCP断开问题修改
-                        if (Info.Connect_Model == 1 && PackageIndex < totalSegNum_1024[14] - 1)
+                        if (Info.Connect_Model == 1 && PackageIndex < totalSegNum_1024[LConst.DIO_DSP] - 1)
                         {
                             this.Start_Reconnect_Timer();
                         }
@@ -1880,7 +1880,7 @@ namespace TorteDex
                         d_dranovexZoneLoaderWather.devID = PRIID;
                         if (CMDSender.Current_Update_Type == 1 && appID == CommConst.RPM700_APPID && RPM700UpdateTypeindex == 1)//picture
                         {
-                            if ((wPck1024Sindex - XData.gi.picSeg_1024Pkindex) <= 5) // 错误code返回时 位置错乱 不同步 强容错
+                            if ((wPck1024Sindex - XData.gi.picSeg_1024Pkindex) <= DetalDifValue) // 错误code返回时 位置错乱 不同步 强容错
                             {
                                 XData.gi.picSeg_1024Pkindex = wPck1024Sindex;
                             }
@@ -1896,7 +1896,7 @@ namespace TorteDex
                             // ours. Any lower index is always taken, because the difference is
                             // then negative. With ours at 10: device 14 gives 14, device 3 gives
                             // 3, device 20 keeps 10.
-                            if ((wPck1024Sindex - segindex_1024Mcu) <= 5) // 错误code返回时 位置错乱 不同步 强容错
+                            if ((wPck1024Sindex - segindex_1024Mcu) <= DetalDifValue) // 错误code返回时 位置错乱 不同步 强容错
                             {
                                 segindex_1024Mcu = wPck1024Sindex;
                             }
@@ -1907,7 +1907,7 @@ namespace TorteDex
                         }
                         else if (CMDSender.Current_Update_Type == 2)//dsp
                         {
-                            if ((wPck1024Sindex - segindex_1024Dsp) <= 5) // 错误code返回时 位置错乱 不同步 强容错
+                            if ((wPck1024Sindex - segindex_1024Dsp) <= DetalDifValue) // 错误code返回时 位置错乱 不同步 强容错
                             {
                                 segindex_1024Dsp = wPck1024Sindex;
                             }
@@ -1950,7 +1950,7 @@ namespace TorteDex
                                     {
                                         // Same 5-segment tolerance as the error branch, applied to
                                         // the picture, MCU and DSP acknowledgements.
-                                        if ((wPck1024Sindex - XData.gi.picSeg_1024Pkindex) <= 5) // 错误code返回时 位置错乱 不同步 强容错
+                                        if ((wPck1024Sindex - XData.gi.picSeg_1024Pkindex) <= DetalDifValue) // 错误code返回时 位置错乱 不同步 强容错
                                         {
                                             XData.gi.picSeg_1024Pkindex = wPck1024Sindex;
                                         }
@@ -1973,7 +1973,7 @@ namespace TorteDex
                                     }
                                     else
                                     {
-                                        if ((wPck1024Sindex - segindex_1024Mcu) <= 5) // 错误code返回时 位置错乱 不同步 强容错
+                                        if ((wPck1024Sindex - segindex_1024Mcu) <= DetalDifValue) // 错误code返回时 位置错乱 不同步 强容错
                                         {
                                             segindex_1024Mcu = wPck1024Sindex;
                                         }
@@ -1996,7 +1996,7 @@ namespace TorteDex
                                 break;
                             case CommConst.FW_DSP_BIN_DATA:
                                 {
-                                    if ((wPck1024Sindex - segindex_1024Dsp) <= 5) // 错误code返回时 位置错乱 不同步 强容错
+                                    if ((wPck1024Sindex - segindex_1024Dsp) <= DetalDifValue) // 错误code返回时 位置错乱 不同步 强容错
                                     {
                                         segindex_1024Dsp = wPck1024Sindex;
                                     }
@@ -2056,8 +2056,8 @@ namespace TorteDex
                 int max = 100;
                 // The maximum is the last segment index, so the final segment computes above 100
                 // and is capped. With 10 segments, index 9 gives 10 / 9 = 111%, shown as 100%.
-                if (APPID == CommConst.AVS_906_APPID || APPID == CommConst.AVS_906EX_APPID) max = totalSegNum_1024[1] - 1;
-                if (APPID == CommConst.AVS_DIO24_APPID || APPID == CommConst.DIO16_APPID) max = totalSegNum_1024[14] - 1;
+                if (APPID == CommConst.AVS_906_APPID || APPID == CommConst.AVS_906EX_APPID) max = totalSegNum_1024[LConst.DRANOVEX_DSP] - 1;
+                if (APPID == CommConst.AVS_DIO24_APPID || APPID == CommConst.DIO16_APPID) max = totalSegNum_1024[LConst.DIO_DSP] - 1;
                 this.progressBar.Maximum = max;
                 this.progressBar.Value = index;
                 
@@ -2087,8 +2087,8 @@ namespace TorteDex
             int off = index;
             if (index < 0)
                 off = 0;
-            byte[] tyum = new byte[1024];
-            if (off * 1024 >= m_fileWare[flag].Length)
+            byte[] tyum = new byte[LConst.Firmware_Max_len];
+            if (off * LConst.Firmware_Max_len >= m_fileWare[flag].Length)
             {
                 for (int i = 0; i < tyum.Length; i++)
                 {
@@ -2097,7 +2097,7 @@ namespace TorteDex
             }
             else
             {
-                Array.Copy(m_fileWare[flag], off * 1024, tyum, 0, 1024);
+                Array.Copy(m_fileWare[flag], off * LConst.Firmware_Max_len, tyum, 0, LConst.Firmware_Max_len);
             }
 
             return tyum;
