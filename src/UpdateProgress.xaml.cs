@@ -516,7 +516,7 @@ namespace TorteDex
         /// </summary>
         public void SendCutData(byte[] data, int index, CMDSender.CutInfo cutInfo)
         {
-            if (!CutDataPairs.TryGetValue(cutInfo.CMD, out var list))
+            if (!CutDataPairs.TryGetValue(cutInfo.CMD, out _))
             {
                 CutDataPairs.Add(cutInfo.CMD, new List<List<byte>>());
             }
@@ -587,7 +587,7 @@ namespace TorteDex
         public void sendCMD_MCU_FirmwareUpdate(DeviceInfo devinfo, int pk1024_Segindex, int smallindex)
         {
             NetUdpClient.netUdpClient.mDevinfo = devinfo;
-            byte[] arrayData = new byte[0];
+            byte[] arrayData;
             int FlagIndex = -1;
             // Slot numbers index m_fileWare and LConst.FIRMWARE_Files. Slots 1 and 14 are the ones
             // sendCMD_DSP_FirmwareUpdate uses.
@@ -677,7 +677,7 @@ namespace TorteDex
                 if (smallindex == 0)
                 {
                     arrayData = getArayData(FlagIndex, pk1024_Segindex);
-                    byte[] sendallbyte = new byte[PackageLen];
+                    byte[] sendallbyte;
                     Command command = new Command(PackageLen, CommConst.FW_oldframes);
                     command.APP_ID = cutInfo._DeviceProvision.AppID;
                     command.Device_ID = cutInfo._DeviceProvision.DeviceID;
@@ -699,7 +699,7 @@ namespace TorteDex
                 if (smallindex == 0)
                 {
                     arrayData = getArayData(FlagIndex,pk1024_Segindex);
-                    byte[] sendallbyte = new byte[PackageLen];
+                    byte[] sendallbyte;
                     Command command = new Command(PackageLen, CommConst.FW_oldframes);
                     command.APP_ID = cutInfo._DeviceProvision.AppID;
                     command.Device_ID = cutInfo._DeviceProvision.DeviceID;
@@ -726,7 +726,7 @@ namespace TorteDex
 
 
             NetUdpClient.netUdpClient.mDevinfo = devinfo;
-            byte[] arrayData = new byte[0];
+            byte[] arrayData;
 
             int PackageLen = LConst.Firmware_TransLenRPM700;
 
@@ -744,7 +744,7 @@ namespace TorteDex
             {
 
                 arrayData = XData.gi.getArayDataOfR700RPM_Pic(XData.gi.PicSelindex, pk1024_Segindex);
-                byte[] sendallbyte = new byte[PackageLen];
+                byte[] sendallbyte;
                 Command command = new Command(PackageLen, CommConst.FW_oldframes);
                 command.APP_ID = cutInfo._DeviceProvision.AppID;
                 command.Device_ID = cutInfo._DeviceProvision.DeviceID;
@@ -766,7 +766,7 @@ namespace TorteDex
         public void sendCMD_DSP_FirmwareUpdate(DeviceInfo devinfo, int pk1024_Segindex, int smallindex)
         {
             NetUdpClient.netUdpClient.mDevinfo = devinfo;
-            byte[] arrayData = new byte[0];
+            byte[] arrayData;
             int FlagIndex = -1;
             switch (devinfo.AppID)
             {
@@ -801,7 +801,7 @@ namespace TorteDex
                 {
 
                     arrayData = getArayData(FlagIndex, pk1024_Segindex);
-                    byte[] sendallbyte = new byte[PackageLen];
+                    byte[] sendallbyte;
                     Command command = new Command(PackageLen, CommConst.FW_DSP_BIN_DATA);
                     command.APP_ID = cutInfo._DeviceProvision.AppID;
                     command.Device_ID = cutInfo._DeviceProvision.DeviceID;
@@ -820,7 +820,7 @@ namespace TorteDex
                 {
 
                     arrayData = getArayData(FlagIndex, pk1024_Segindex);
-                    byte[] sendallbyte = new byte[PackageLen];
+                    byte[] sendallbyte;
                     Command command = new Command(PackageLen, CommConst.FW_DSP_BIN_DATA);
                     command.APP_ID = cutInfo._DeviceProvision.AppID;
                     command.Device_ID = cutInfo._DeviceProvision.DeviceID;
@@ -838,7 +838,7 @@ namespace TorteDex
         public byte[] m_checkSumNew = new byte[LConst.MaxFileWareNo];
         public byte[] m_checkSumOld = new byte[LConst.MaxFileWareNo];
         int fileLen = 0;
-        byte[] tmp = new byte[15];
+        byte[] fileData = new byte[15];
         /// <summary>
         /// Segment count per slot, indexed by slot number.
         /// </summary>
@@ -1027,12 +1027,12 @@ namespace TorteDex
                 }
                 byte checksum = 0;
 
-                // XOR checksum over the fileLen bytes just read into tmp: 0x12 ^ 0x34 = 0x26. It
-                // relies on readFileFromLocal having set fileLen and tmp for this file. For the
+                // XOR checksum over the fileLen bytes just read into fileData: 0x12 ^ 0x34 = 0x26. It
+                // relies on readFileFromLocal having set fileLen and fileData for this file. For the
                 // DIO16 DSP image it covers the bit-reversed bytes.
                 for (int i = 0; i < fileLen; i++)
                 {
-                    checksum ^= tmp[i];
+                    checksum ^= fileData[i];
                 }
 
                 m_checkSumNew[flag] = checksum;
@@ -1091,7 +1091,7 @@ namespace TorteDex
         {
             bool ret = false;
         
-            // fileLen and tmp are fields, and load_firmwareFile reads them afterwards for the
+            // fileLen and fileData are fields, and load_firmwareFile reads them afterwards for the
             // checksum. A zero-length file leaves them, and totalSegNum_1024, as the previous load
             // set them.
             fileLen = (int)IOBinaryOperation.fileLength(filepath);
@@ -1106,11 +1106,11 @@ namespace TorteDex
 
 
                 initFirmwareData(flag, fileLen);
-                tmp = new byte[fileLen];
-                Array.Clear(tmp, 0, fileLen);
+                fileData = new byte[fileLen];
+                Array.Clear(fileData, 0, fileLen);
                 if (File.Exists(filepath))
                 {
-                    tmp = IOBinaryOperation.readBinaryFile(filepath, fileLen);
+                    fileData = IOBinaryOperation.readBinaryFile(filepath, fileLen);
 
 
                     // The DIO16 DSP image has the bit order of every byte reversed (Change_B)
@@ -1118,15 +1118,15 @@ namespace TorteDex
                     if (flag == LConst.DIO_DSP && Info.AppID == CommConst.DIO16_APPID)
                     {
                        List<byte> l = new List<byte>();
-                        for (int i = 0; i < tmp.Length; i++)
+                        for (int i = 0; i < fileData.Length; i++)
                         {
-                            l.Add(Change_B(tmp[i]));
+                            l.Add(Change_B(fileData[i]));
                         }
 
-                            tmp = l.ToArray(); 
+                            fileData = l.ToArray(); 
                     }
 
-                    Array.Copy(tmp, m_fileWare[flag], fileLen);
+                    Array.Copy(fileData, m_fileWare[flag], fileLen);
                     ret = true;
                 }
             }
@@ -1135,21 +1135,21 @@ namespace TorteDex
         /// <summary>
         /// Reverses the bit order of one byte: 0x01 becomes 0x80 and 0x12 becomes 0x48.
         /// </summary>
-        public byte Change_B(byte ds)
+        public byte Change_B(byte value)
         {
-            byte xs = 0;
+            byte reversed = 0;
             for (int i = 0; i < 8; i++)
             {
-                byte ss;
+                byte bit;
                 //就是把各个位移动到对应位置
-                ss = (byte)((ds & (1 << i)) >> i);
+                bit = (byte)((value & (1 << i)) >> i);
                 //上面的&作用是取数据对应位上的数值很简单，就是把数据和对应的数值相&
                 //数值在目标数据上方就可以取到，>>是转换成0/1数值即可
-                xs |= (byte)(ss << (7 - i));
+                reversed |= (byte)(bit << (7 - i));
                 //<<是把取到的数值赋值到对应的目标数值上
                 //简单的理解就是前面用两步把需要的数值转换成0/1，后一步是转换到目标位置
             }
-            return xs;
+            return reversed;
 
         }
         public byte[][] m_fileWare;
@@ -1365,7 +1365,6 @@ namespace TorteDex
         /// </summary>
         private void iread_Device_MCUReadyProgram(byte[] data)
         {
-            int PackageIndex = data[11] * 100 + data[12];
             int appID = data[5] * 256 + data[6];
 
             progressBar.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)delegate ()
@@ -1386,17 +1385,15 @@ namespace TorteDex
             }
         }
         /// <summary>
-        /// curDeviceID holds the app ID from bytes 5–6. The maximum is the last segment index; any
-        /// other app leaves it at 0.
+        /// The maximum is the last DSP segment index of the app in bytes 5–6; any other app leaves
+        /// it at 0.
         /// </summary>
         private void iread_Device_DSPReadyProgram(byte[] data)
         {
-            int curDeviceID = data[5] * 256 + data[6];
-            int MCUFlag = data[7] * 256 + data[8];
-            int PackageIndex = data[11] * 100 + data[12];
+            int curAppID = data[5] * 256 + data[6];
             int indexMax = 0;
-            if (curDeviceID == CommConst.AVS_906_APPID || curDeviceID == CommConst.AVS_906EX_APPID) indexMax = totalSegNum_1024[LConst.DRANOVEX_DSP] - 1;
-            if (curDeviceID == CommConst.AVS_DIO24_APPID|| curDeviceID == CommConst.DIO16_APPID) indexMax = totalSegNum_1024[LConst.DIO_DSP] - 1;
+            if (curAppID == CommConst.AVS_906_APPID || curAppID == CommConst.AVS_906EX_APPID) indexMax = totalSegNum_1024[LConst.DRANOVEX_DSP] - 1;
+            if (curAppID == CommConst.AVS_DIO24_APPID|| curAppID == CommConst.DIO16_APPID) indexMax = totalSegNum_1024[LConst.DIO_DSP] - 1;
             progressBar.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)delegate ()
             {
                 conLed0.Background = Brushes.Gray;
@@ -1409,18 +1406,18 @@ namespace TorteDex
         }
         private void iread_Device_DoMCU_Program(byte[] data)
         {
-            int curDeviceID = data[5] * 256 + data[6];
-            int MCUFlag = data[7] * 256 + data[8];
+            int curAppID = data[5] * 256 + data[6];
+            int devID = data[7] * 256 + data[8];
             // The package index arrives as two bytes weighted by 100, not 256: bytes 3 and 7 give
             // 307.
             int PackageIndex = data[11] * 100 + data[12];
             // RPM700 firmware progress uses PackageIndex - 1 against the maximum set at
             // EnterReady. Every other stream reloads the maximum from totalSegNum_1024.
-            if (curDeviceID == CommConst.RPM700_APPID && RPM700UpdateTypeindex == 0)
+            if (curAppID == CommConst.RPM700_APPID && RPM700UpdateTypeindex == 0)
                 this.setUpdateProcess(PackageIndex - 1);
             else
-                this.setUpdateProcess_MCU(PackageIndex, curDeviceID);
-            switch (curDeviceID)
+                this.setUpdateProcess_MCU(PackageIndex, curAppID);
+            switch (curAppID)
             {
                 case CommConst.AVS_906_APPID:
                     {
@@ -1557,29 +1554,29 @@ namespace TorteDex
             }
             // The device's request names the segment it wants next. That segment becomes the
             // current index, and its chunk 0 is sent.
-            if (curDeviceID == CommConst.RPM700_APPID && RPM700UpdateTypeindex == 1)
+            if (curAppID == CommConst.RPM700_APPID && RPM700UpdateTypeindex == 1)
             {
                 XData.gi.picSeg_1024Pkindex = PackageIndex;
                 System.Diagnostics.Debug.WriteLine("i read rpm900 picture  firmwareupdate .....segindex1024  {0}   index {1}", XData.gi.picSeg_1024Pkindex, 0);
-                sendCMD_RPM700PIC_Update(new DeviceInfo(curDeviceID, MCUFlag), XData.gi.picSeg_1024Pkindex, 0);
+                sendCMD_RPM700PIC_Update(new DeviceInfo(curAppID, devID), XData.gi.picSeg_1024Pkindex, 0);
             }
             else
             {
                 segindex_1024Mcu = PackageIndex;
                 System.Diagnostics.Debug.WriteLine("i read mcu  firmwareupdate .....segindex1024  {0}   index {1}", segindex_1024Mcu, 0);
-                sendCMD_MCU_FirmwareUpdate(new DeviceInfo(curDeviceID, MCUFlag), segindex_1024Mcu, 0);
+                sendCMD_MCU_FirmwareUpdate(new DeviceInfo(curAppID, devID), segindex_1024Mcu, 0);
             }
 
 
         }
         private void iread_Device_DodDSP_Program(byte[] data)
         {
-            int curDeviceID = data[5] * 256 + data[6];
-            int PRIID = data[7] * 256 + data[8];
+            int curAppID = data[5] * 256 + data[6];
+            int devID = data[7] * 256 + data[8];
             int PackageIndex = data[11] * 100 + data[12];
             segindex_1024Dsp = PackageIndex;
-            setUpdateProcess_DSP(PackageIndex, curDeviceID);
-            switch (curDeviceID)
+            setUpdateProcess_DSP(PackageIndex, curAppID);
+            switch (curAppID)
             {
                 case CommConst.AVS_906_APPID:
                     {
@@ -1608,7 +1605,7 @@ namespace TorteDex
                     break;
             }
             System.Diagnostics.Debug.WriteLine("i read dsp  firmwareupdate .....segindex1024  {0}   index {1}", PackageIndex, 0);
-            sendCMD_DSP_FirmwareUpdate(new DeviceInfo(curDeviceID, PRIID), segindex_1024Dsp, 0);
+            sendCMD_DSP_FirmwareUpdate(new DeviceInfo(curAppID, devID), segindex_1024Dsp, 0);
         }
         private void updateMCUFinished()
         {
@@ -1769,7 +1766,7 @@ namespace TorteDex
         {
             // The command word is bytes 9–10 and the app ID is bytes 5–6, both high byte first.
             int cmd = data[9] * 256 + data[10];
-            int curDeviceID = data[5] * 256 + data[6];
+            int curAppID = data[5] * 256 + data[6];
 
             switch (cmd)
             {
@@ -1794,7 +1791,7 @@ namespace TorteDex
                 case CommConst.FW_end_MCU:
                     {
                         // 两次升级 完毕 要改变 IsOnlyMCU 的值
-                        switch (curDeviceID)
+                        switch (curAppID)
                         {
                             // These devices also carry a DSP image. Finishing their MCU chains on
                             // to the DSP update after the reboot countdown.
@@ -1814,7 +1811,7 @@ namespace TorteDex
                             IsOnlyMCU = true;
                         }
 
-                        if (curDeviceID == CommConst.RPM700_APPID && RPM700UpdateTypeindex == 1)
+                        if (curAppID == CommConst.RPM700_APPID && RPM700UpdateTypeindex == 1)
                         {
                             this.updateRPM700_PictureFinished();
                         }
@@ -1872,12 +1869,12 @@ namespace TorteDex
                         // data[13] the low byte: 0x01, 0x02 gives 258.
                         int PackageIndex = data[index++] * 256 + data[index++];
                         int appID = Info.AppID;
-                        int PRIID = Info.DeviceID;
+                        int devID = Info.DeviceID;
                         int wPck1024Sindex = data[18] * 256 + data[19];
                         m_dranovexZoneLoaderWather.appID = appID;
-                        m_dranovexZoneLoaderWather.devID = PRIID;
+                        m_dranovexZoneLoaderWather.devID = devID;
                         d_dranovexZoneLoaderWather.appID = appID;
-                        d_dranovexZoneLoaderWather.devID = PRIID;
+                        d_dranovexZoneLoaderWather.devID = devID;
                         if (CMDSender.Current_Update_Type == 1 && appID == CommConst.RPM700_APPID && RPM700UpdateTypeindex == 1)//picture
                         {
                             if ((wPck1024Sindex - XData.gi.picSeg_1024Pkindex) <= DetalDifValue) // 错误code返回时 位置错乱 不同步 强容错
@@ -1885,8 +1882,8 @@ namespace TorteDex
                                 XData.gi.picSeg_1024Pkindex = wPck1024Sindex;
                             }
                             m_rpm700PICUpdateWatcher.appID = appID;
-                            m_rpm700PICUpdateWatcher.devID = PRIID;
-                            sendCMD_RPM700PIC_Update(new DeviceInfo(appID, PRIID), XData.gi.picSeg_1024Pkindex, 0);
+                            m_rpm700PICUpdateWatcher.devID = devID;
+                            sendCMD_RPM700PIC_Update(new DeviceInfo(appID, devID), XData.gi.picSeg_1024Pkindex, 0);
                             this.m_rpm700PICUpdateWatcher.isError = true;
                             this.m_rpm700PICUpdateWatcher.runWahter();
                         }
@@ -1901,7 +1898,7 @@ namespace TorteDex
                                 segindex_1024Mcu = wPck1024Sindex;
                             }
 
-                            sendCMD_MCU_FirmwareUpdate(new DeviceInfo(appID, PRIID), segindex_1024Mcu, 0);
+                            sendCMD_MCU_FirmwareUpdate(new DeviceInfo(appID, devID), segindex_1024Mcu, 0);
                             this.m_dranovexZoneLoaderWather.isError = true;
                             this.m_dranovexZoneLoaderWather.runWahter();
                         }
@@ -1911,7 +1908,7 @@ namespace TorteDex
                             {
                                 segindex_1024Dsp = wPck1024Sindex;
                             }
-                            sendCMD_DSP_FirmwareUpdate(new DeviceInfo(appID, PRIID), segindex_1024Dsp, 0);
+                            sendCMD_DSP_FirmwareUpdate(new DeviceInfo(appID, devID), segindex_1024Dsp, 0);
                             this.d_dranovexZoneLoaderWather.isError = true;
                             this.d_dranovexZoneLoaderWather.runWahter();
                         }
@@ -1922,20 +1919,20 @@ namespace TorteDex
                     {
                         IPProces.printAryByte("receive mutipackage successfully ---- ", data);
                         int appID = Info.AppID;
-                        int PRIID = Info.DeviceID;
+                        int devID = Info.DeviceID;
                         int uFrameType = data[11] * 256 + data[12];
                         int smallIndex = data[13];
                         int miniFrameMax = 3;
                         int wPck1024Sindex = data[18] * 256 + data[19];
 
                         m_dranovexZoneLoaderWather.appID = appID;
-                        m_dranovexZoneLoaderWather.devID = PRIID;
+                        m_dranovexZoneLoaderWather.devID = devID;
 
                         d_dranovexZoneLoaderWather.appID = appID;
-                        d_dranovexZoneLoaderWather.devID = PRIID;
+                        d_dranovexZoneLoaderWather.devID = devID;
 
                         m_rpm700PICUpdateWatcher.appID = appID;
-                        m_rpm700PICUpdateWatcher.devID = PRIID;
+                        m_rpm700PICUpdateWatcher.devID = devID;
 
                         switch (uFrameType)
                         {
@@ -1961,7 +1958,7 @@ namespace TorteDex
                                         if (smallIndex < miniFrameMax - 1)
                                         {
                                             this.m_rpm700PICUpdateWatcher.setProgress(smallIndex);
-                                            sendCMD_RPM700PIC_Update(new DeviceInfo(appID, PRIID), XData.gi.picSeg_1024Pkindex, smallIndex + 1);
+                                            sendCMD_RPM700PIC_Update(new DeviceInfo(appID, devID), XData.gi.picSeg_1024Pkindex, smallIndex + 1);
                                             this.m_rpm700PICUpdateWatcher.runWahter();
                                         }
 
@@ -1980,7 +1977,7 @@ namespace TorteDex
                                         if (smallIndex < miniFrameMax - 1)
                                         {
                                             this.m_dranovexZoneLoaderWather.setProgress(smallIndex);
-                                            sendCMD_MCU_FirmwareUpdate(new DeviceInfo(appID, PRIID), segindex_1024Mcu, smallIndex + 1);
+                                            sendCMD_MCU_FirmwareUpdate(new DeviceInfo(appID, devID), segindex_1024Mcu, smallIndex + 1);
                                             this.m_dranovexZoneLoaderWather.runWahter();
                                         }
 
@@ -2003,7 +2000,7 @@ namespace TorteDex
                                     if (smallIndex < miniFrameMax)
                                     {
                                         this.d_dranovexZoneLoaderWather.setProgress(smallIndex);
-                                        sendCMD_DSP_FirmwareUpdate(new DeviceInfo(appID, PRIID), segindex_1024Dsp, smallIndex + 1);
+                                        sendCMD_DSP_FirmwareUpdate(new DeviceInfo(appID, devID), segindex_1024Dsp, smallIndex + 1);
                                         this.d_dranovexZoneLoaderWather.runWahter();
                                     }
 
@@ -2087,20 +2084,20 @@ namespace TorteDex
             int off = index;
             if (index < 0)
                 off = 0;
-            byte[] tyum = new byte[LConst.Firmware_Max_len];
+            byte[] segment = new byte[LConst.Firmware_Max_len];
             if (off * LConst.Firmware_Max_len >= m_fileWare[flag].Length)
             {
-                for (int i = 0; i < tyum.Length; i++)
+                for (int i = 0; i < segment.Length; i++)
                 {
-                    tyum[i] = 0xff;
+                    segment[i] = 0xff;
                 }
             }
             else
             {
-                Array.Copy(m_fileWare[flag], off * LConst.Firmware_Max_len, tyum, 0, LConst.Firmware_Max_len);
+                Array.Copy(m_fileWare[flag], off * LConst.Firmware_Max_len, segment, 0, LConst.Firmware_Max_len);
             }
 
-            return tyum;
+            return segment;
         }
 
         /// <summary>
@@ -2111,9 +2108,9 @@ namespace TorteDex
         {
             // The returned array is separate from m_fileWare, so changing it leaves the loaded
             // image untouched.
-            byte[] tyum = new byte[m_fileWare[flag].Length];
-            Array.Copy(m_fileWare[flag], 0, tyum, 0, m_fileWare[flag].Length);
-            return tyum;
+            byte[] copy = new byte[m_fileWare[flag].Length];
+            Array.Copy(m_fileWare[flag], 0, copy, 0, m_fileWare[flag].Length);
+            return copy;
         }
     }
 }
