@@ -160,7 +160,7 @@ namespace TorteDex
 			int commandComputer = data[9] * 256 + data[10];
 			int length = data[3] * 256 + data[4];
 			int end = data[data.Length - 4] * 256 + data[data.Length - 3];
-			if (commandComputer == 0x85 || commandComputer == 0xee)
+			if (commandComputer == LConst.F_BordcastEvent || commandComputer == LConst.CMD_MCU_EnterReset)
 				return;
 			if (end == 0xaf4)
 				return;
@@ -181,16 +181,16 @@ namespace TorteDex
 			int commandComputer = Package[9] * 256 + Package[10];
 			// Only AppID 0x2B and 0x7C replies get past here, and any such reply stops the
 			// repeating scan broadcast.
-			if (appID != 0x2b && appID != 0x7c)
+			if (appID != CommConst.AVS_DIO24_APPID && appID != CommConst.DIO16_APPID)
 				return;
 			this.udpScanIDtimer.Stop();
-			if (commandComputer == 0x03)
+			if (commandComputer == LConst.F_ScanDeviceID)
 			{
 				iread_newDevice(Package, Connect_Model, ipaddress);
 			}
 			else
 			{
-				if (commandComputer == 0xF4)
+				if (commandComputer == LConst.CMD_Read_DSPCode)
 				{
 					if (readDSP != null)
 						readDSP.receiveData(Package);
@@ -222,8 +222,8 @@ namespace TorteDex
 				int dataIndex = 5;
 				newDevice.AppID = data[dataIndex++] * 256 + data[dataIndex++];
 				newDevice.DeviceID = data[dataIndex++] * 256 + data[dataIndex++];
-				int skippedByte = data[dataIndex++];
-				for (int i = 0; i < 16; i++)
+				dataIndex++;
+				for (int i = 0; i < LConst.LEN_DeviceName; i++)
 				{
 					newDevice.DeviceNameData[i] = data[dataIndex++];
 				}
@@ -237,12 +237,12 @@ namespace TorteDex
 				// For AppID 0x2C and 0x30, byte 40 overrides that version. 0xFE means "V1.0" with
 				// local flag 0, and anything else is decoded as above with flag 1. Such a device
 				// is not listed at all if the packet has 40 bytes or fewer.
-				if (newDevice.AppID == 0x2C || newDevice.AppID == 0x30)
+				if (newDevice.AppID == CommConst.ULTIMO_CODEC_APPID || newDevice.AppID == CommConst.ULTIMO_CODEC_T_APPID)
 				{
 					if (data.Length <= 40)
 						return;
 					newDevice.iFirmwareVersion_40_Local = data[40] == 0xFE ? 0 : 1;
-					newDevice.iFirmwareVersion = data[40] == 0xFE ? "V1.0" : string.Concat("V", data[40].ToString("X2")[0].ToString(), ".", data[40].ToString("X2")[1].ToString()); ;
+					newDevice.iFirmwareVersion = data[40] == 0xFE ? "V1.0" : string.Concat("V", data[40].ToString("X2")[0].ToString(), ".", data[40].ToString("X2")[1].ToString());
 				}
 				newDevice.DeviceName = newDevice.getDeviceName();
 				Debug.WriteLine(newDevice.DeviceName);
@@ -324,7 +324,7 @@ namespace TorteDex
 								// skipping the AppID filter in convertData. Byte 10 is the low
 								// byte of the command, and 3 is the one convertData also treats as
 								// a device report.
-								if (Handler_D != null && Handler_D.Length > 10 && Handler_D[10] == 3)
+								if (Handler_D != null && Handler_D.Length > 10 && Handler_D[10] == LConst.F_ScanDeviceID)
 									iread_newDevice(Handler_D, 1, IP);
 							};
 							// This event may arrive off the UI thread, so the button is re-enabled
@@ -351,10 +351,10 @@ namespace TorteDex
 
 				if (info != null)
 				{
-					if (info.AppID == 0x2B ||
-						info.AppID == 0x7C)
+					if (info.AppID == CommConst.AVS_DIO24_APPID ||
+						info.AppID == CommConst.DIO16_APPID)
 					{
-						if (info.AppID == 0x2B)
+						if (info.AppID == CommConst.AVS_DIO24_APPID)
 						{
 							// The number after 'V' is compared with V2_Ver. "V1.9" gives 1.9 <
 							// 2.0, so Update_Ver is 1, and "V2.1" gives 2. A version string
@@ -364,13 +364,13 @@ namespace TorteDex
 							else
 								Update_Ver = 2;
 						}
-						else if (info.AppID == 0x7C)
+						else if (info.AppID == CommConst.DIO16_APPID)
 						{
 							//V2.0
 							Update_Ver = 2;
 						}
 					}
-					else if (info.AppID == 0x2C || info.AppID == 0x30)
+					else if (info.AppID == CommConst.ULTIMO_CODEC_APPID || info.AppID == CommConst.ULTIMO_CODEC_T_APPID)
 					{
 						if (info.iFirmwareVersion_40_Local == 0)
 						{
@@ -410,7 +410,7 @@ namespace TorteDex
 				index = devInfoList.IndexOf((DeviceInfo)devGrid.SelectedItem);
 			}
 			this.readDSP = new ReadDSP();
-			this.readDSP.Info = (DeviceInfo)devInfoList[index];
+			this.readDSP.Info = devInfoList[index];
 			Current_Dev = this.readDSP.Info;
 			TCP_Link_Start(Current_Dev);
 
@@ -443,7 +443,7 @@ namespace TorteDex
 
 			// The MCU firmware text depends on AppID and Update_Ver. AppID 0x7C leaves MainMCU
 			// unset.
-			if (this.devInfoList[index].AppID == 0x2B)
+			if (this.devInfoList[index].AppID == CommConst.AVS_DIO24_APPID)
 			{
 				if (Update_Ver == 1)
 				{
@@ -454,7 +454,7 @@ namespace TorteDex
 					progress.MainMCU.Text = MCU_Ver_V2;
 				}
 			}
-			else if (this.devInfoList[index].AppID == 0x2C)
+			else if (this.devInfoList[index].AppID == CommConst.ULTIMO_CODEC_APPID)
 			{
 				if (Update_Ver == 1)
 				{
@@ -465,7 +465,7 @@ namespace TorteDex
 					progress.MainMCU.Text = AH_MCU_Ver_V2;
 				}
 			}
-			else if (this.devInfoList[index].AppID == 0x30)
+			else if (this.devInfoList[index].AppID == CommConst.ULTIMO_CODEC_T_APPID)
 			{
 				if (Update_Ver == 1)
 				{
@@ -480,7 +480,7 @@ namespace TorteDex
 			progress.MainDSP.Text = DSP_Ver;
 
 			progress.MW = this;
-			progress.Info = (DeviceInfo)this.devInfoList[index];
+			progress.Info = this.devInfoList[index];
 			// Current_Dev is set before the validity check, so it also holds a device that is then
 			// rejected.
 			Current_Dev = progress.Info;
@@ -590,7 +590,7 @@ namespace TorteDex
 			// AppID 43 is 0x2B, so selecting this entry with "V2.1" sets Update_Ver to 2.
 			DeviceInfo info = new DeviceInfo()
 			{
-				AppID = 43,
+				AppID = CommConst.AVS_DIO24_APPID,
 				DeviceID = 0x0300,
 				DeviceName = "DIO24",
 				iFirmwareVersion = "V2.1",
