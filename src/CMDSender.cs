@@ -61,8 +61,7 @@ namespace TorteDex
             Command cmd = new Command(len, LConst.CMD_MCU_EnterReset);
             cmd.APP_ID = info.AppID;
             cmd.Device_ID = info.DeviceID;
-            byte[] bPK = new byte[len];
-            bPK = cmd.getPackage_withoutDataArray_gotoreset();
+            byte[] bPK = cmd.getPackage_withoutDataArray_gotoreset();
             IPProces.printAryByte("command cmd _Go to Reset byte:-- ", bPK);
             // Connect_Model 0 sends on the UDP client, and the send is skipped when that client is
             // null. Any other value sends through the shared TCP client and ignores client.
@@ -79,17 +78,15 @@ namespace TorteDex
 
       
         /// <summary>
-        /// Announces a picture transfer with command code 0xF6, which equals
-        /// LConst.CMD_RPM700_PIC_EnterReset. It always sends on the UDP client, whatever
-        /// Connect_Model holds.
+        /// Announces a picture transfer with LConst.CMD_RPM700_PIC_EnterReset. It always sends on
+        /// the UDP client, whatever Connect_Model holds.
         /// </summary>
         public static void sendCMD_RPM700_PIC_EnterReady(NetUdpClient client, DeviceInfo info,int totalSegmentData)
         {
             int len = 19;
-            Command cmd = new Command(len, 0XF6);
+            Command cmd = new Command(len, LConst.CMD_RPM700_PIC_EnterReset);
             cmd.APP_ID = info.AppID;
             cmd.Device_ID = info.DeviceID;
-            byte[] bPK = new byte[len];
             byte[] dt = new byte[4];
             // The segment count is split in decimal, not binary: 1234 segments give dt[0] = 12 and
             // dt[1] = 34. dt[0] fits in a byte only for counts below 25600.
@@ -98,8 +95,8 @@ namespace TorteDex
             // The picture number is 1-based and comes from the shared XData selection, so
             // PicSelindex must be set before this call.
             dt[2] = (byte)(XData.gi.PicSelindex+1);
-            dt[3] = (byte)(0X01);
-            bPK = cmd.getPackage_withDataArray(dt, false);
+            dt[3] = 0x01;
+            byte[] bPK = cmd.getPackage_withDataArray(dt, false);
             IPProces.printAryByte("command cmd MCU Enter Ready byte:-- ", bPK);
             client.sendByte(bPK);
         }
@@ -110,14 +107,13 @@ namespace TorteDex
             Command cmd = new Command(len, LConst.CMD_MCU_READY_PROGRAM);
             cmd.APP_ID = info.AppID;
             cmd.Device_ID = info.DeviceID;
-            byte[] bPK = new byte[len];
             byte[] dt = new byte[4];
             // Uses the same decimal split as the picture command: 257 segments send 2 and 57.
             dt[0] = (byte)(totalSegmentData / 100);
             dt[1] = (byte)(totalSegmentData % 100);
-            dt[2] = (byte)(0X01);
-            dt[3] = (byte)(0X01);
-            bPK = cmd.getPackage_withDataArray(dt,false);
+            dt[2] = 0x01;
+            dt[3] = 0x01;
+            byte[] bPK = cmd.getPackage_withDataArray(dt,false);
             IPProces.printAryByte("command cmd MCU Enter Ready byte:-- ", bPK);
             if (MainWindow.Current_Dev.Connect_Model == 0)
             {
@@ -148,28 +144,28 @@ namespace TorteDex
         }
 
         /// <summary>
-        /// Frame layout: bytes 0–3 and 498–499 are fixed markers, 5–6 AppID, 7–8 the local ID
-        /// constants, 9–10 CMD, 11–12 TotalLength, 13–14 curValidPackageLength, 15 PackageCount, 16
-        /// PartIndex and 17–18 pk1024_index. Bytes 19–20 hold the last two octets of the device IP,
+        /// Frame layout: bytes 0–2 and 498–499 are fixed markers, 3–4 the frame length, 5–6 AppID,
+        /// 7–8 the local ID constants, 9–10 CMD, 11–12 TotalLength, 13–14 curValidPackageLength, 15
+        /// PackageCount, 16 PartIndex and 17–18 pk1024_index. Bytes 19–20 hold the last two octets of the device IP,
         /// data starts at 25, 495 is the checksum and 496–497 hold DeviceID. Bytes 21–24 stay zero.
         /// </summary>
         public static byte[] GetCutData(CutInfo cutInfo)
         {
-            byte[] input = new byte[500];
+            byte[] input = new byte[LConst.Max_UDPK];
 
-            input[0] = 0x01;
-            input[1] = 0x20;
-            input[2] = 0x03;
-            input[3] = 0x01;
+            input[0] = LConst.UTRAL_H0;
+            input[1] = LConst.UTRAL_H1;
+            input[2] = LConst.UTRAL_H2;
+            input[3] = LConst.Max_UDPK / 256;
 
-            input[4] = (byte)0xF4;
+            input[4] = LConst.Max_UDPK % 256;
 
             // Each 16-bit field holds 0 to 65535. AppID 300 becomes 0x01, 0x2C, and a larger value
             // loses its upper bits.
             input[5] = (byte)(cutInfo._DeviceProvision.AppID / 256);
             input[6] = (byte)(cutInfo._DeviceProvision.AppID % 256);
-            input[7] = (byte)(LConst.UTRAL_LocalID_High);
-            input[8] = (byte)(LConst.UTRAL_LocalID_Low);
+            input[7] = LConst.UTRAL_LocalID_High;
+            input[8] = LConst.UTRAL_LocalID_Low;
             input[9] = (byte)(cutInfo.CMD / 256);
             input[10] = (byte)(cutInfo.CMD % 256);
 
@@ -183,8 +179,8 @@ namespace TorteDex
             input[17] = (byte)(cutInfo.pk1024_index / 256);
             input[18] = (byte)(cutInfo.pk1024_index % 256);
             // pIP must hold at least four bytes, as both DeviceInfo constructors provide.
-            input[19] = (byte)(cutInfo._DeviceProvision.pIP[2]);
-            input[20] = (byte)(cutInfo._DeviceProvision.pIP[3]);
+            input[19] = cutInfo._DeviceProvision.pIP[2];
+            input[20] = cutInfo._DeviceProvision.pIP[3];
 
             // Data must end before byte 495, so it can be at most 470 bytes, the value of
             // LConst.Max_UDPData. The trailer written below overwrites anything longer, and more
@@ -194,17 +190,16 @@ namespace TorteDex
             input[496] = (byte)(cutInfo._DeviceProvision.DeviceID / 256);
             input[497] = (byte)(cutInfo._DeviceProvision.DeviceID % 256);
 
-            // These two bytes equal LConst.UTRAL_MultiCommand and LConst.UTRAL_End.
-            input[498] = (byte)(0x55);
-            input[499] = (byte)(0x40);
+            input[498] = LConst.UTRAL_MultiCommand;
+            input[499] = LConst.UTRAL_End;
             // The checksum byte is zeroed before the XOR pass so that its previous value does not
             // enter the result.
-            input[495] = (byte)(0x00);
+            input[495] = 0;
 
             byte checkCode = 0;
             // Storing the XOR of all 500 bytes in byte 495 makes the whole frame XOR to zero. If
             // the other bytes XOR to 0x3A, byte 495 becomes 0x3A, and 0x3A ^ 0x3A = 0.
-            for (int i = 0; i < 500; i++)
+            for (int i = 0; i < LConst.Max_UDPK; i++)
             {
                 checkCode ^= input[i];
             }
@@ -220,14 +215,14 @@ namespace TorteDex
         /// </summary>
         public static byte[] GetCutData_DSP(CutInfo cutInfo)
         {
-            byte[] input = new byte[500];
+            byte[] input = new byte[LConst.Max_UDPK];
 
-            input[0] = 0x01;
-            input[1] = 0x20;
-            input[2] = 0x03;
-            input[3] = 0x01;
+            input[0] = LConst.UTRAL_H0;
+            input[1] = LConst.UTRAL_H1;
+            input[2] = LConst.UTRAL_H2;
+            input[3] = LConst.Max_UDPK / 256;
 
-            input[4] = (byte)0xF4;
+            input[4] = LConst.Max_UDPK % 256;
 
             input[5] = (byte)(cutInfo._DeviceProvision.AppID / 256);
             input[6] = (byte)(cutInfo._DeviceProvision.AppID % 256);
@@ -245,20 +240,20 @@ namespace TorteDex
             input[16] = (byte)(cutInfo.PartIndex);
             input[17] = (byte)(cutInfo.pk1024_index / 256);
             input[18] = (byte)(cutInfo.pk1024_index % 256);
-            input[19] = (byte)(cutInfo._DeviceProvision.pIP[2]);
-            input[20] = (byte)(cutInfo._DeviceProvision.pIP[3]);
+            input[19] = cutInfo._DeviceProvision.pIP[2];
+            input[20] = cutInfo._DeviceProvision.pIP[3];
 
             Array.Copy(cutInfo.Data, 0, input, 25, cutInfo.Data.Length);
 
             input[496] = (byte)(cutInfo._DeviceProvision.DeviceID / 256);
             input[497] = (byte)(cutInfo._DeviceProvision.DeviceID % 256);
 
-            input[498] = (byte)(0x55);
-            input[499] = (byte)(0x40);
-            input[495] = (byte)(0x00);
+            input[498] = LConst.UTRAL_MultiCommand;
+            input[499] = LConst.UTRAL_End;
+            input[495] = 0;
 
             byte checkCode = 0;
-            for (int i = 0; i < 500; i++)
+            for (int i = 0; i < LConst.Max_UDPK; i++)
             {
                 checkCode ^= input[i];
             }
@@ -278,13 +273,12 @@ namespace TorteDex
             Command cmd = new Command(len, LConst.CMD_DSP_READY_PROGRAM);
             cmd.APP_ID = info.AppID;
             cmd.Device_ID = info.DeviceID;
-            byte[] bPK = new byte[len];
             byte[] dt = new byte[4];
             dt[0] = (byte)(totalSegmentData / 100);
             dt[1] = (byte)(totalSegmentData % 100);          
-            dt[2] = (byte)(0X01);
-            dt[3] = (byte)(0X01);
-            bPK = cmd.getPackage_withDataArray(dt, false);
+            dt[2] = 0x01;
+            dt[3] = 0x01;
+            byte[] bPK = cmd.getPackage_withDataArray(dt, false);
             IPProces.printAryByte("command cmd DSP Enter Ready byte:-- ", bPK);
             if (MainWindow.Current_Dev.Connect_Model == 0)
             {
@@ -309,8 +303,7 @@ namespace TorteDex
             Command cmd = new Command(len, LConst.CMD_Read_DSPCode);
             cmd.APP_ID = info.AppID;
             cmd.Device_ID = info.DeviceID;
-            byte[] bPK = new byte[len];
-            bPK = cmd.getPackage_withoutDataArray_gotoreset();
+            byte[] bPK = cmd.getPackage_withoutDataArray_gotoreset();
             IPProces.printAryByte("command cmd Read DSP byte:-- ", bPK);
             if (MainWindow.Current_Dev.Connect_Model == 0)
             {

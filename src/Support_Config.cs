@@ -125,9 +125,8 @@ namespace TorteDex
         }
 
         /// <summary>
-        /// GetCutData writes the values of H0–H2 at the start of its frame and of MultiCommand and
-        /// End at its tail as literals. Changing these constants therefore does not change those
-        /// frames.
+        /// Command and GetCutData write H0–H2 at the start of a frame and the single or multi mark
+        /// and End at its tail.
         /// </summary>
         public const int UTRAL_H0 = 0x01;
         public const int UTRAL_H1 = 0x20;
@@ -168,8 +167,7 @@ namespace TorteDex
 
         /// <summary>
         /// CMDSender uses the reset and ready codes in its MCU packets and the ready and read codes
-        /// in its DSP packets. CMD_RPM700_PIC_EnterReset below matches the literal 0xF6 it uses for
-        /// pictures.
+        /// in its DSP packets, and CMD_RPM700_PIC_EnterReset below in its picture packets.
         /// </summary>
         public const int CMD_MCU_EnterReset = 0xEE;
         public const int CMD_MCU_READY_PROGRAM = 0xEF;
