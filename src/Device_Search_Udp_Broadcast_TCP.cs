@@ -150,7 +150,7 @@ namespace TorteDex
         /// its total length, big-endian. For example, 00 0C gives 12, so the frame ends at its 12th
         /// byte.
         /// </summary>
-        private void TCP_Fast_Handler(string IP, byte[] Rec_Data, System.IAsyncResult ss = null, int Connrct = 1)
+        private void TCP_Fast_Handler(string IP, byte[] Rec_Data, System.IAsyncResult RES = null, int Connect_Model = 1)
         {
             List<byte> Rec_Sort_D;
             lock (Rec_Sort_Ds)
@@ -163,25 +163,25 @@ namespace TorteDex
                 Rec_Sort_D.Add(D);
                 // A byte that does not match the header at its position discards what was
                 // gathered, so parsing restarts at the next 01.
-                if (Rec_Sort_D.Count == 1 && Rec_Sort_D[0] != 0x01)
+                if (Rec_Sort_D.Count == 1 && Rec_Sort_D[0] != LConst.UTRAL_H0)
                     Rec_Sort_D.Clear();
-                if (Rec_Sort_D.Count == 2 && Rec_Sort_D[1] != 0x20)
+                if (Rec_Sort_D.Count == 2 && Rec_Sort_D[1] != LConst.UTRAL_H1)
                     Rec_Sort_D.Clear();
-                if (Rec_Sort_D.Count == 3 && Rec_Sort_D[2] != 0x03)
+                if (Rec_Sort_D.Count == 3 && Rec_Sort_D[2] != LConst.UTRAL_H2)
                     Rec_Sort_D.Clear();
                 // The length is read only once 6 bytes are present. A declared length below 6 is
                 // therefore cleared, never processed.
                 if (Rec_Sort_D.Count > 5)
                 {
-                    int Len = ((int)Rec_Sort_D[3] * 256) + (int)Rec_Sort_D[4];
+                    int Len = (Rec_Sort_D[3] * 256) + Rec_Sort_D[4];
                     if (Rec_Sort_D.Count == Len)
                     {
                         int Cmd = -1;
                         // The command is a big-endian word at bytes 9–10. Only 0x0003 marks the
                         // device named and passes the frame on.
                         if (Rec_Sort_D.Count > 10)
-                            Cmd = ((int)(Rec_Sort_D[9]) * 256) + (int)Rec_Sort_D[10];
-                        if (Cmd == 0x0003)
+                            Cmd = (Rec_Sort_D[9] * 256) + Rec_Sort_D[10];
+                        if (Cmd == LConst.F_ScanDeviceID)
                         {
                             Device_Base_Class DC = null;
                             for (int j = 0; j < Device_Base_List.Count; j++)

@@ -58,9 +58,8 @@ namespace TorteDex
 
         public void TCP_BeginConnect()
         {
-            EndPoint point = new IPEndPoint(TcpClient_IPAddress, Port);
-            End_Point = point;
-            TcpClient.BeginConnect(point, new AsyncCallback(Get_ServerSocket), TcpClient);
+            End_Point = new IPEndPoint(TcpClient_IPAddress, Port);
+            TcpClient.BeginConnect(End_Point, new AsyncCallback(Get_ServerSocket), TcpClient);
         }
 
         /// <summary>
@@ -78,9 +77,8 @@ namespace TorteDex
                 Old_Socket.Close();
             // A close without event holds for the socket it closed; the new one raises it again.
             Is_Do_Event = true;
-            EndPoint point = new IPEndPoint(TcpClient_IPAddress, Port);
-            End_Point = point;
-            TcpClient.BeginConnect(point, new AsyncCallback(Get_ServerSocket), TcpClient);
+            End_Point = new IPEndPoint(TcpClient_IPAddress, Port);
+            TcpClient.BeginConnect(End_Point, new AsyncCallback(Get_ServerSocket), TcpClient);
             Console.WriteLine("Reconnect_Over");
         }
 

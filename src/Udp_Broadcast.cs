@@ -76,8 +76,7 @@ namespace TorteDex
             // Only a closed socket ends receiving.
             try
             {
-                IAsyncResult asyncResult = _udpClient.BeginReceive(
-                    new AsyncCallback(ReceiveCallback), _udpClient);
+                _udpClient.BeginReceive(new AsyncCallback(ReceiveCallback), _udpClient);
             }
             catch (ObjectDisposedException) { }
         }

@@ -43,9 +43,7 @@ namespace TorteDex
                     bnd[i] = SPACE;
             }
 
-            string strUtf8 = System.Text.Encoding.Default.GetString(bnd);
-
-            return strUtf8;
+            return System.Text.Encoding.Default.GetString(bnd);
         }
 
     }
