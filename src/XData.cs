@@ -49,7 +49,7 @@ namespace TorteDex
         /// One buffer per picture index, each a whole number of 1024-byte segments long.
         /// </summary>
         private byte[][] m_RPM700Pic;
-        byte[] tmp = new byte[LConst.Max_RPM700PIC];
+        byte[] fileData = new byte[LConst.Max_RPM700PIC];
         private int picSelindex;
 
         public XData()
@@ -64,12 +64,12 @@ namespace TorteDex
         {
             // The buffer is filled with 0xFF before the file is copied in, so any bytes past the
             // file's length in the last segment read as 0xFF.
-            byte temp = (byte)0xFF;
-            int ilen = IOBinaryOperation.calcDataSegments_fromFileLen(len);
+            byte temp = 0xFF;
+            int segmentCount = IOBinaryOperation.calcDataSegments_fromFileLen(len);
             // The buffer length is the segment count times 1024: 3 segments give 3072 bytes.
-            int ilen1 = ilen * 1024;
-            m_RPM700Pic[indexP] = new byte[ilen1];
-            ArrayList list = ArrayList.Repeat(temp, ilen1);
+            int bufferLength = segmentCount * LConst.Firmware_Max_len;
+            m_RPM700Pic[indexP] = new byte[bufferLength];
+            ArrayList list = ArrayList.Repeat(temp, bufferLength);
             list.CopyTo(m_RPM700Pic[indexP], 0);
         }
 
@@ -104,16 +104,16 @@ namespace TorteDex
                     m_total1024_RPMPicSegNum[flag]);
                 initRPM700_PictureData(flag, TotalLen);
 
-                tmp = new byte[TotalLen];
-                Array.Clear(tmp, 0, TotalLen);
+                fileData = new byte[TotalLen];
+                Array.Clear(fileData, 0, TotalLen);
 
                 if (File.Exists(filepath))
                 {
-                    tmp = IOBinaryOperation.readBinaryFile(filepath, TotalLen);
+                    fileData = IOBinaryOperation.readBinaryFile(filepath, TotalLen);
                     
                     // Copies exactly TotalLen bytes into the start of the padded buffer and leaves
                     // the rest at 0xFF.
-                    Array.Copy(tmp, m_RPM700Pic[flag], TotalLen);
+                    Array.Copy(fileData, m_RPM700Pic[flag], TotalLen);
                     bRet = true;
                 }
             }
@@ -130,9 +130,9 @@ namespace TorteDex
             if (index < 0)
                 _pkindex = 0;
 
-            byte[] output = new byte[1024];
+            byte[] output = new byte[LConst.Firmware_Max_len];
             // Segment n starts at byte n × 1024, so segment 2 covers bytes 2048 to 3071.
-            Array.Copy(m_RPM700Pic[indxP], _pkindex * 1024, output, 0, 1024);
+            Array.Copy(m_RPM700Pic[indxP], _pkindex * LConst.Firmware_Max_len, output, 0, LConst.Firmware_Max_len);
             return output;
         }
 
