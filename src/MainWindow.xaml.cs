@@ -123,7 +123,7 @@ namespace TorteDex
 
 			LConst.Name_APP = Ini.IniReadValue(LConst.INI_sec, "Title").Trim();
 			LConst.Ver_AP = Ini.IniReadValue(LConst.INI_sec, "Version").Trim();
-			LConst.Supp_Ver = Ini.IniReadValue(LConst.INI_sec, "Support_Ver").Trim();
+			LConst.Supp_Ver = Ini.IniReadValue(LConst.INI_sec, LConst.INI_SUPP_VER).Trim();
 			// Empty values in the settings file fall back to these defaults.
 			if (LConst.Name_APP.Length < 1)
 			{
@@ -555,32 +555,32 @@ namespace TorteDex
 			// If Setting.ini is missing, every version field stays null.
 			if (file.ExistINIFile())
 			{
-				MCU_Ver_V1 = file.IniReadValue("Firmware-Config", LConst.KEY_MCUVerS[0]);
-				MCU_Ver_V2 = file.IniReadValue("Firmware-Config", LConst.KEY_MCUVerS[15]);
+				MCU_Ver_V1 = file.IniReadValue(LConst.INI_Firmware_Section, LConst.KEY_MCUVerS[0]);
+				MCU_Ver_V2 = file.IniReadValue(LConst.INI_Firmware_Section, LConst.KEY_MCUVerS[15]);
 
-				RFM_MCU_Ver = file.IniReadValue("Firmware-Config", LConst.KEY_MCUVerS[0]);
-				RPM_MCU_Ver = file.IniReadValue("Firmware-Config", LConst.KEY_MCUVerS[0]);
+				RFM_MCU_Ver = file.IniReadValue(LConst.INI_Firmware_Section, LConst.KEY_MCUVerS[0]);
+				RPM_MCU_Ver = file.IniReadValue(LConst.INI_Firmware_Section, LConst.KEY_MCUVerS[0]);
 
-				DSP_Ver = file.IniReadValue("Firmware-Config", LConst.KEY_MCUVerS[1]);
-				DS_MCU_Ver = file.IniReadValue("Firmware-Config", LConst.KEY_MCUVerS[0]);
+				DSP_Ver = file.IniReadValue(LConst.INI_Firmware_Section, LConst.KEY_MCUVerS[1]);
+				DS_MCU_Ver = file.IniReadValue(LConst.INI_Firmware_Section, LConst.KEY_MCUVerS[0]);
 				//AH
-				AH_MCU_Ver_V1 = file.IniReadValue("Firmware-Config", LConst.KEY_MCUVerS[6]);
-				AH_MCU_Ver_V2 = file.IniReadValue("Firmware-Config", LConst.KEY_MCUVerS[16]);
+				AH_MCU_Ver_V1 = file.IniReadValue(LConst.INI_Firmware_Section, LConst.KEY_MCUVerS[6]);
+				AH_MCU_Ver_V2 = file.IniReadValue(LConst.INI_Firmware_Section, LConst.KEY_MCUVerS[16]);
 
-				DS08_MCU_Ver = file.IniReadValue("Firmware-Config", LConst.KEY_MCUVerS[0]);
-				DS02_MCU_Ver_V1 = file.IniReadValue("Firmware-Config", LConst.KEY_MCUVerS[9]);
-				DS02_MCU_Ver_V2 = file.IniReadValue("Firmware-Config", LConst.KEY_MCUVerS[17]);
+				DS08_MCU_Ver = file.IniReadValue(LConst.INI_Firmware_Section, LConst.KEY_MCUVerS[0]);
+				DS02_MCU_Ver_V1 = file.IniReadValue(LConst.INI_Firmware_Section, LConst.KEY_MCUVerS[9]);
+				DS02_MCU_Ver_V2 = file.IniReadValue(LConst.INI_Firmware_Section, LConst.KEY_MCUVerS[17]);
 
 				
-				RVC_MCU_Ver = file.IniReadValue("Firmware-Config", LConst.KEY_MCUVerS[0]);
+				RVC_MCU_Ver = file.IniReadValue(LConst.INI_Firmware_Section, LConst.KEY_MCUVerS[0]);
 				
-				BGM_MCU_Ver = file.IniReadValue("Firmware-Config", LConst.KEY_MCUVerS[0]);
+				BGM_MCU_Ver = file.IniReadValue(LConst.INI_Firmware_Section, LConst.KEY_MCUVerS[0]);
 
-				AD40_MCU_Ver = file.IniReadValue("Firmware-Config", LConst.KEY_MCUVerS[0]);
+				AD40_MCU_Ver = file.IniReadValue(LConst.INI_Firmware_Section, LConst.KEY_MCUVerS[0]);
 
-				AD40_MCU_Ver = file.IniReadValue("Firmware-Config", LConst.KEY_MCUVerS[0]);
+				AD40_MCU_Ver = file.IniReadValue(LConst.INI_Firmware_Section, LConst.KEY_MCUVerS[0]);
 
-				RPM700_MCU_Ver = file.IniReadValue("Firmware-Config", LConst.KEY_MCUVerS[0]);
+				RPM700_MCU_Ver = file.IniReadValue(LConst.INI_Firmware_Section, LConst.KEY_MCUVerS[0]);
 			}
 
 		}
