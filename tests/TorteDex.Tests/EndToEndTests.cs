@@ -31,10 +31,10 @@ namespace TorteDex.Tests
     }
 
     /// <summary>
-    /// The jobs, through the parts beneath the windows, against the device stand-in on this
-    /// machine's loopback card.
+    /// The tool's tasks end to end, through the parts beneath the windows, against the device
+    /// stand-in on this machine's loopback card.
     /// </summary>
-    public class JobTests : IClassFixture<DeviceFixture>
+    public class EndToEndTests : IClassFixture<DeviceFixture>
     {
         private static int Word(byte[] data, int at)
         {

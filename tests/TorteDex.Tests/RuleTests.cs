@@ -12,7 +12,7 @@ using Xunit;
 namespace TorteDex.Tests
 {
     /// <summary>
-    /// The rules and error paths that the jobs rest on.
+    /// The rules and error paths that the tool's tasks rest on.
     /// </summary>
     public class RuleTests
     {
