@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using TorteDex;
 
 namespace CommLibrary
 {
@@ -8,8 +9,6 @@ namespace CommLibrary
     /// </summary>
     public class IOBinaryOperation
     {
-        public const int SegmentLength = 1024;
-
         public static long fileLength(string path)
         {
             return new FileInfo(path).Length;
@@ -20,7 +19,7 @@ namespace CommLibrary
         /// </summary>
         public static int calcDataSegments_fromFileLen(int len)
         {
-            return (len + SegmentLength - 1) / SegmentLength;
+            return (len + LConst.Firmware_Max_len - 1) / LConst.Firmware_Max_len;
         }
 
         /// <summary>
